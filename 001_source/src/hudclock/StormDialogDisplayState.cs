@@ -1,0 +1,9 @@
+namespace hudclock.src.model
+{
+    public enum StormDialogDisplayState
+    {
+        ALWAYS,
+        TRIGGER_ONLY,
+        NEVER
+    };
+}

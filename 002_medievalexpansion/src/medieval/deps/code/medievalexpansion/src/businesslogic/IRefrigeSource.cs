@@ -1,0 +1,7 @@
+namespace medievalexpansion.src.businesslogic
+{
+    public interface IRefrigeSource
+    {
+        float GetRefrigeBonus();
+    }
+}

@@ -1,0 +1,12 @@
+using ProtoBuf;
+using Vintagestory.API.MathTools;
+
+namespace SharedLibrary.vsnetwork
+{
+    [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
+    public class ClaimInfoData
+    {
+        public string ClaimedBy { get; set; } = "";
+        public BlockPos RequesteBlockPos { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using medievalexpansion.src.util;
+
+namespace medievalexpansion.src.model
+{
+    public class WaterwheelPower
+    {
+        public float PowerSetting { get; set; } = 0;
+        public float TorqueFactor { get; set; } = 0.75f; // formally called Stress value
+        public WaterwheelType type { get; set; } = WaterwheelType.UNDERSHOT;
+
+        public int effectiveBlocks = 0;
+
+        public void UpdateTorqueFactor(float bonusTorqueEfficency = 0.0f)
+        {
+            float torcch = (float)effectiveBlocks / (4.0f - bonusTorqueEfficency);
+            this.TorqueFactor = torcch <= 0.5f ? 0.5f : torcch;
+        }
+    }
+}
