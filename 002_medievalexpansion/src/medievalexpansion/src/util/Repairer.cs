@@ -4,7 +4,6 @@ using gates.src.util;
 
 using medievalexpansion.src.model;
 
-using SharedLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;

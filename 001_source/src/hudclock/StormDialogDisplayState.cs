@@ -1,9 +1,0 @@
-namespace hudclock.src.model
-{
-    public enum StormDialogDisplayState
-    {
-        ALWAYS,
-        TRIGGER_ONLY,
-        NEVER
-    };
-}

@@ -1,0 +1,8 @@
+using Vintagestory.API.Common;
+
+namespace medievalexpansion.src.block
+{
+    public class BlockStreetlightLantern : Block
+    {
+    }
+}

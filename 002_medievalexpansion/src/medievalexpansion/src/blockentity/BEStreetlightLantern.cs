@@ -1,0 +1,8 @@
+using Vintagestory.API.Common;
+
+namespace medievalexpansion.src.blockentity
+{
+    public class BEStreetlightLantern : BlockEntity
+    {
+    }
+}

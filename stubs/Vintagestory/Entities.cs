@@ -1,0 +1,51 @@
+// Stand-in for the game's entities (Vintagestory.API.Common.Entities and the entity classes of Vintagestory.API.Common).
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common.Entities
+{
+    public class EntityPos
+    {
+        public double X, Y, Z;
+        public BlockPos AsBlockPos => new BlockPos((int)System.Math.Floor(X), (int)System.Math.Floor(Y), (int)System.Math.Floor(Z));
+        public Vec3d XYZ => new Vec3d(X, Y, Z);
+        public void SetPos(double x, double y, double z) { X = x; Y = y; Z = z; }
+    }
+
+    public class Entity
+    {
+        private static long nextId = 1;
+        public long EntityId = nextId++;
+        public IWorldAccessor World;
+        public ICoreAPI Api => World?.Api;
+        public EntityPos Pos = new EntityPos();
+        public EntityPos ServerPos = new EntityPos();
+        public bool Alive = true;
+    }
+}
+
+namespace Vintagestory.API.Common
+{
+    using Vintagestory.API.Common.Entities;
+
+    public class EntityControls
+    {
+        public bool Sneak;
+        public bool Sprint;
+    }
+
+    public class EntityAgent : Entity
+    {
+        public EntityControls Controls = new EntityControls();
+    }
+
+    public class EntityPlayer : EntityAgent
+    {
+        public string PlayerUID;
+    }
+
+    public class EntityItem : Entity
+    {
+        public ItemSlot Slot = new ItemSlot();
+        public ItemStack Itemstack { get => Slot.Itemstack; set => Slot.Itemstack = value; }
+    }
+}
