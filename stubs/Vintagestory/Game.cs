@@ -85,6 +85,7 @@ namespace Vintagestory
             Server.Start(Mods.Where(m => m.Info.Side != "Client"));
             Client = new ClientApi(this);
             Client.Start(Mods.Where(m => m.Info.Side != "Server"));
+            SetStorm(Calendar.TotalDays + 7, false);
             Join("Player", "player-uid-1");
             EnumHandling handling = EnumHandling.PassThrough;
             foreach (IsPlayerReadyDelegate handler in Client.IsPlayerReadyHandlers) handler(ref handling);
