@@ -22,9 +22,9 @@ namespace Tests
             }
         }
 
-        protected Game Start(string mod, bool singlePlayer = true, Action<Game> beforeStart = null)
+        protected Game Start(string mod, bool singlePlayer = true, Action<Game> beforeStart = null, string dataPath = null)
         {
-            Game = new Game(null, singlePlayer);
+            Game = new Game(dataPath, singlePlayer);
             Game.LoadMod(Path.Combine(RepoRoot, mod));
             beforeStart?.Invoke(Game);
             Game.Start();
