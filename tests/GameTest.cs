@@ -31,6 +31,14 @@ namespace Tests
             return Game;
         }
 
+        /// <summary>Soil at y = 0 from (0, 0) to (size - 1, size - 1).</summary>
+        protected void Ground(int size = 12)
+        {
+            for (int x = 0; x < size; x++)
+                for (int z = 0; z < size; z++)
+                    Game.SetBlock("game:soil", new Vintagestory.API.MathTools.BlockPos(x, 0, z));
+        }
+
         public void Dispose() => Game?.LeaveWorld();
     }
 }
