@@ -54,7 +54,7 @@ namespace gates.src
 
             api.World.Logger.Event("Medieval Expansion Mod v3.8.1 loading");
             var harmony = new Harmony("de.syvolor.medievalexpansion.patch356");
-            harmony.PatchAll();
+            if (!Harmony.HasAnyPatches(harmony.Id)) harmony.PatchAll();
         }
 
         public override void StartClientSide(ICoreClientAPI api)
