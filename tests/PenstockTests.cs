@@ -1,0 +1,56 @@
+using System.Linq;
+using medievalexpansion.src.blockentity.mechanical;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Xunit;
+
+namespace Tests
+{
+    public class PenstockTests : GameTest
+    {
+        private static readonly BlockPos Door = new BlockPos(5, 2, 5), Normal = new BlockPos(5, 2, 6), Output = new BlockPos(5, 2, 7);
+
+        private bool Watered(BlockPos pos) => ((BEWaterWheelPenstock)Game.BlockEntityAt(pos)).Watered;
+        private string FluidBelowOutput => Game.Server.World.GetBlock(Output.DownCopy(), BlockLayersAccess.Fluid).Code.ToString();
+
+        [Fact]
+        public void AnOpenDoorWatersTheChainWhichPoursBelowTheOutput()
+        {
+            Start("002_medievalexpansion");
+            Game.SetBlock("game:soil", Door.DownCopy());
+            Game.SetBlock("game:water-still-7", Door.NorthCopy());
+            Game.MovePlayer(5.5, 1, 2.5);
+            Game.Hold("medievalexpansion:waterwheelpenstock-door-north");
+            Assert.True(Game.PlaceHeld(Door.DownCopy(), BlockFacing.UP));
+            Assert.Contains("Needs a hatch", Game.BlockInfo(Door));
+
+            Game.Hold("medievalexpansion:penstockhatch-oak");
+            Assert.True(Game.Interact(Door));
+            Game.Hold(null);
+            Assert.True(Game.Interact(Door));
+            Game.Hold("medievalexpansion:waterwheelpenstock-normal-north");
+            Assert.True(Game.PlaceHeld(Door, BlockFacing.SOUTH));
+            Game.Hold("medievalexpansion:waterwheelpenstock-output-north");
+            Assert.True(Game.PlaceHeld(Normal, BlockFacing.SOUTH));
+            Assert.Equal("medievalexpansion:waterwheelpenstock-output-north", Game.BlockAt(Output).Code.ToString());
+
+            Game.Tick(1500);
+            Assert.True(Watered(Door) && Watered(Normal) && Watered(Output));
+            Assert.Equal("game:water-d-7", FluidBelowOutput);
+            string mesh = Game.Client.World.Recorded.Last(r => r.StartsWith("mesh medievalexpansion:waterwheelpenstock-door"));
+            Assert.Contains("waterwheel-penstock-hatch.json", mesh);
+            Assert.Contains("penstockwater.json", mesh);
+
+            Game.Hold(null);
+            Game.Interact(Door);
+            Game.Tick(1500);
+            Assert.False(Watered(Door) || Watered(Normal) || Watered(Output));
+            Assert.Equal("game:air", FluidBelowOutput);
+
+            Game.Break(Door);
+            var drops = Game.Server.World.Entities.OfType<EntityItem>().Select(e => e.Itemstack.Collectible.Code.ToString()).ToList();
+            Assert.Contains("medievalexpansion:waterwheelpenstock-door-north", drops);
+            Assert.Contains("medievalexpansion:penstockhatch-oak", drops);
+        }
+    }
+}
