@@ -170,7 +170,6 @@ namespace Vintagestory.API.Client
     {
         public bool On;
         public Action<bool> Handler;
-        public void SetValue(bool on) { On = on; }
     }
 
     public class GuiElementDropDown : GuiElement

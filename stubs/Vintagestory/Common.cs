@@ -200,7 +200,6 @@ namespace Vintagestory.API.Common
     public class ClimateCondition
     {
         public float Temperature;
-        public float Rainfall;
     }
 
     public interface IBlockAccessor

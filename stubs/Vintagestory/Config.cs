@@ -30,8 +30,6 @@ namespace Vintagestory.API.Config
             string fullKey = key.Contains(':') ? key : "game:" + key;
             return entries.TryGetValue(fullKey, out string text) ? (args.Length == 0 ? text : string.Format(text, args)) : key;
         }
-
-        public static bool HasTranslation(string key) => entries.ContainsKey(key.Contains(':') ? key : "game:" + key);
     }
 
     public static class GamePaths

@@ -13,13 +13,10 @@ namespace Vintagestory.API.Common.Entities
 
     public class Entity
     {
-        private static long nextId = 1;
-        public long EntityId = nextId++;
         public IWorldAccessor World;
         public ICoreAPI Api => World?.Api;
         public EntityPos Pos = new EntityPos();
         public EntityPos ServerPos = new EntityPos();
-        public bool Alive = true;
     }
 }
 

@@ -110,7 +110,6 @@ namespace Vintagestory.API.MathTools
         public NatFloat() { }
         public NatFloat(float averagevalue, float variance, EnumDistribution distribution) { avg = averagevalue; var = variance; dist = distribution; }
         public static NatFloat createUniform(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
-        public float nextFloat(Random rand) => avg + var * (2 * (float)rand.NextDouble() - 1);
     }
 
     public enum EnumTransformFunction { IDENTICAL, LINEAR, QUADRATIC }
