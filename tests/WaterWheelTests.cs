@@ -69,6 +69,11 @@ namespace Tests
             Game.Tick(2000);
             Assert.Equal(30f, Behavior.power.PowerSetting);
             Assert.Contains(Game.Client.World.Recorded, r => r.StartsWith("particles"));
+
+            // A penstock two above the spin, facing the wheel's left-to-right side, makes it overshot.
+            Game.SetBlock("medievalexpansion:waterwheelpenstock-normal-south", new BlockPos(6, 4, 5));
+            Game.Tick(2000);
+            Assert.Contains("Type: overshot", Game.BlockInfo(Wheel));
         }
 
         [Fact]
