@@ -48,6 +48,7 @@ namespace Vintagestory
         public ServerApi Server { get; private set; }
         public ClientApi Client { get; private set; }
         public GamePlayer Player => Server.World.Players.FirstOrDefault();
+        private SideApi[] Sides => new SideApi[] { Server, Client };
 
         /// <summary>Game seconds that pass in one real second (a game day lasts 48 real minutes).</summary>
         public const double SpeedOfTime = 30;
@@ -94,7 +95,7 @@ namespace Vintagestory
         /// <summary>Another player joins (multiplayer).</summary>
         public void Join(string name, string uid)
         {
-            foreach (SideApi side in new SideApi[] { Server, Client })
+            foreach (SideApi side in Sides)
             {
                 var player = new GamePlayer(name, uid, side.World);
                 player.Entity.Pos.SetPos(0.5, 1, 0.5);
@@ -139,12 +140,12 @@ namespace Vintagestory
 
         public void SetStorm(double nextStormTotalDays, bool nowStormActive)
         {
-            foreach (SideApi side in new SideApi[] { Server, Client }) side.ModLoader.GetModSystem<SystemTemporalStability>().SetStormState(nextStormTotalDays, nowStormActive);
+            foreach (SideApi side in Sides) side.ModLoader.GetModSystem<SystemTemporalStability>().SetStormState(nextStormTotalDays, nowStormActive);
         }
 
         public void DeclareRoom(Room room)
         {
-            foreach (SideApi side in new SideApi[] { Server, Client }) side.ModLoader.GetModSystem<RoomRegistry>().Rooms.Add(room);
+            foreach (SideApi side in Sides) side.ModLoader.GetModSystem<RoomRegistry>().Rooms.Add(room);
         }
 
         public void AddClaim(string ownerName, BlockPos from, BlockPos to)
@@ -154,7 +155,7 @@ namespace Vintagestory
 
         public void MovePlayer(double x, double y, double z)
         {
-            foreach (SideApi side in new SideApi[] { Server, Client }) side.World.Players[0].Entity.Pos.SetPos(x, y, z);
+            foreach (SideApi side in Sides) side.World.Players[0].Entity.Pos.SetPos(x, y, z);
         }
 
         /// <summary>The player stands on top of the block at pos.</summary>
@@ -162,7 +163,7 @@ namespace Vintagestory
 
         public void SetControls(bool sneak = false, bool sprint = false)
         {
-            foreach (SideApi side in new SideApi[] { Server, Client })
+            foreach (SideApi side in Sides)
             {
                 side.World.Players[0].Entity.Controls.Sneak = sneak;
                 side.World.Players[0].Entity.Controls.Sprint = sprint;
@@ -171,7 +172,7 @@ namespace Vintagestory
 
         public void SetGameMode(EnumGameMode mode)
         {
-            foreach (SideApi side in new SideApi[] { Server, Client }) side.World.Players[0].WorldData.CurrentGameMode = mode;
+            foreach (SideApi side in Sides) side.World.Players[0].WorldData.CurrentGameMode = mode;
         }
 
         /// <summary>Puts a stack of the given block or item into the player's active hotbar slot (null empties it).</summary>
