@@ -198,7 +198,6 @@ namespace Vintagestory.API.Client
         public string DialogName;
         public ElementBounds Bounds;
         public List<GuiElement> Elements = new List<GuiElement>();
-        public bool Composed;
 
         public GuiComposer(string dialogName, ElementBounds bounds) { DialogName = dialogName; Bounds = bounds; }
 
@@ -233,7 +232,6 @@ namespace Vintagestory.API.Client
                 draw.Surface = new Cairo.ImageSurface();
                 draw.OnDraw(new Cairo.Context(draw.Surface), draw.Surface, draw.Bounds);
             }
-            Composed = true;
             return this;
         }
 

@@ -311,8 +311,21 @@ namespace Vintagestory
         public ClientWorld(Game game, ICoreAPI api) : base(game, api) { }
         public IClientPlayer Player => Players.FirstOrDefault();
 
+        private static readonly Dictionary<Type, bool> asksForParticleTicks = new Dictionary<Type, bool>();
+
+        /// <summary>Whether the block's class overrides ShouldReceiveClientParticleTicks (looked up once per class).</summary>
         private static bool AsksForParticleTicks(Block block)
-            => block.GetType().GetMethod(nameof(Block.ShouldReceiveClientParticleTicks)).DeclaringType != typeof(Block);
+        {
+            lock (asksForParticleTicks)
+            {
+                if (!asksForParticleTicks.TryGetValue(block.GetType(), out bool asks))
+                {
+                    asks = block.GetType().GetMethod(nameof(Block.ShouldReceiveClientParticleTicks)).DeclaringType != typeof(Block);
+                    asksForParticleTicks[block.GetType()] = asks;
+                }
+                return asks;
+            }
+        }
 
         public ILoadedSound LoadSound(SoundParams param) => new LoadedSound(this, param);
 
