@@ -8,7 +8,7 @@ namespace Tests
 {
     public class PenstockTests : GameTest
     {
-        private static readonly BlockPos Door = new BlockPos(5, 2, 5), Normal = new BlockPos(5, 2, 6), Output = new BlockPos(5, 2, 7);
+        private static readonly BlockPos Door = new BlockPos(5, 2, 5), Normal = new BlockPos(6, 2, 5), Output = new BlockPos(7, 2, 5);
 
         private bool Watered(BlockPos pos) => ((BEWaterWheelPenstock)Game.BlockEntityAt(pos)).Watered;
         private string FluidBelowOutput => Game.Server.World.GetBlock(Output.DownCopy(), BlockLayersAccess.Fluid).Code.ToString();
@@ -18,10 +18,11 @@ namespace Tests
         {
             Start("002_medievalexpansion");
             Game.SetBlock("game:soil", Door.DownCopy());
-            Game.SetBlock("game:water-still-7", Door.NorthCopy());
-            Game.MovePlayer(5.5, 1, 2.5);
+            Game.SetBlock("game:water-still-7", Door.WestCopy());
+            Game.MovePlayer(2.5, 1, 5.5);
             Game.Hold("medievalexpansion:waterwheelpenstock-door-north");
             Assert.True(Game.PlaceHeld(Door.DownCopy(), BlockFacing.UP));
+            Assert.Equal("medievalexpansion:waterwheelpenstock-door-west", Game.BlockAt(Door).Code.ToString());
             Assert.Contains("Needs a hatch", Game.BlockInfo(Door));
 
             Game.Hold("medievalexpansion:penstockhatch-oak");
@@ -29,10 +30,11 @@ namespace Tests
             Game.Hold(null);
             Assert.True(Game.Interact(Door));
             Game.Hold("medievalexpansion:waterwheelpenstock-normal-north");
-            Assert.True(Game.PlaceHeld(Door, BlockFacing.SOUTH));
+            Assert.True(Game.PlaceHeld(Door, BlockFacing.EAST));
             Game.Hold("medievalexpansion:waterwheelpenstock-output-north");
-            Assert.True(Game.PlaceHeld(Normal, BlockFacing.SOUTH));
-            Assert.Equal("medievalexpansion:waterwheelpenstock-output-north", Game.BlockAt(Output).Code.ToString());
+            Assert.True(Game.PlaceHeld(Normal, BlockFacing.EAST));
+            Assert.Equal("medievalexpansion:waterwheelpenstock-normal-west", Game.BlockAt(Normal).Code.ToString());
+            Assert.Equal("medievalexpansion:waterwheelpenstock-output-west", Game.BlockAt(Output).Code.ToString());
 
             Game.Tick(1500);
             Assert.True(Watered(Door) && Watered(Normal) && Watered(Output));

@@ -59,8 +59,17 @@ namespace Vintagestory.API.Common
             return false;
         }
 
+        /// <summary>The block's behaviours may place it first; else it is placed where it can be.</summary>
         public virtual bool TryPlaceBlock(IWorldAccessor world, IPlayer byPlayer, ItemStack itemstack, BlockSelection blockSel, ref string failureCode)
-            => CanPlaceBlock(world, byPlayer, blockSel, ref failureCode) && DoPlaceBlock(world, byPlayer, blockSel, itemstack);
+        {
+            EnumHandling handling = EnumHandling.PassThrough;
+            foreach (BlockBehavior behavior in BlockBehaviors)
+            {
+                bool placed = behavior.TryPlaceBlock(world, byPlayer, itemstack, blockSel, ref handling, ref failureCode);
+                if (handling != EnumHandling.PassThrough) return placed;
+            }
+            return CanPlaceBlock(world, byPlayer, blockSel, ref failureCode) && DoPlaceBlock(world, byPlayer, blockSel, itemstack);
+        }
 
         public virtual bool DoPlaceBlock(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ItemStack byItemStack)
         {
@@ -148,6 +157,7 @@ namespace Vintagestory.API.Common
         protected BlockBehavior(Block block) { this.block = block; }
         public virtual void Initialize(JsonObject properties) { }
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ref EnumHandling handling) => false;
+        public virtual bool TryPlaceBlock(IWorldAccessor world, IPlayer byPlayer, ItemStack itemstack, BlockSelection blockSel, ref EnumHandling handling, ref string failureCode) => false;
     }
 
     public abstract class BlockEntity

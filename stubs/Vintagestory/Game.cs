@@ -408,6 +408,7 @@ namespace Vintagestory
             RegisterBlockClass("BlockAngledGears", typeof(BlockAngledGears));
             RegisterBlockEntityClass("GenericContainer", typeof(BlockEntityGenericContainer));
             RegisterBlockBehaviorClass("CanIgnite", typeof(BlockBehaviorCanIgnite));
+            RegisterBlockBehaviorClass("HorizontalOrientable", typeof(BlockBehaviorHorizontalOrientable));
             Systems.Add(new RoomRegistry());
             Systems.Add(new SystemTemporalStability());
             foreach (LoadedMod mod in mods)
