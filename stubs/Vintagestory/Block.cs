@@ -186,19 +186,12 @@ namespace Vintagestory.API.Common
             return id;
         }
 
-        public virtual void UnregisterGameTickListener(long listenerId)
-        {
-            Api.World.UnregisterGameTickListener(listenerId);
-            TickListenerIds.Remove(listenerId);
-        }
-
         /// <summary>On the server: hands this entity's data to the client's entity at the same position.</summary>
         public virtual void MarkDirty(bool redrawOnClient = false, IPlayer skipPlayer = null)
         {
             (Api?.World as ISyncingWorld)?.SyncBlockEntity(this, redrawOnClient);
         }
 
-        public virtual void OnBlockPlaced(ItemStack byItemStack = null) { }
         public virtual void OnBlockRemoved() { foreach (var b in Behaviors) b.OnBlockRemoved(); }
         public virtual void OnBlockBroken(IPlayer byPlayer = null) { foreach (var b in Behaviors) b.OnBlockBroken(byPlayer); }
         public virtual void OnBlockUnloaded() { }
@@ -223,7 +216,6 @@ namespace Vintagestory.API.Common
         protected BlockEntityBehavior(BlockEntity blockentity) { Blockentity = blockentity; }
 
         public Block Block => Blockentity.Block;
-        public BlockPos Pos => Blockentity.Pos;
 
         public virtual void Initialize(ICoreAPI api, JsonObject properties)
         {

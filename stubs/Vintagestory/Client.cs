@@ -55,9 +55,6 @@ namespace Vintagestory.API.Client
 
     public class HotKey
     {
-        public string Code;
-        public string Name;
-        public HotkeyType KeyCombinationType;
         public KeyCombination CurrentMapping;
         public ActionConsumable<KeyCombination> Handler;
     }
@@ -100,7 +97,7 @@ namespace Vintagestory.API.Client
         public EnumDialogArea Alignment;
         public ElementSizing BothSizing;
         public double fixedX, fixedY, fixedWidth, fixedHeight, fixedPaddingX, fixedPaddingY, fixedMarginX, fixedMarginY, fixedOffsetX, fixedOffsetY;
-        public double absOffsetX, absOffsetY;
+        public double absOffsetY;
         public List<ElementBounds> ChildBounds = new List<ElementBounds>();
 
         public static ElementBounds Fill => new ElementBounds { BothSizing = ElementSizing.Percentual };
@@ -128,7 +125,7 @@ namespace Vintagestory.API.Client
         public double InnerHeight => BothSizing == ElementSizing.FitToChildren && ChildBounds.Count > 0 ? ChildBounds.Max(c => c.fixedY + c.OuterHeight) : fixedHeight;
         public double OuterWidth => InnerWidth + 2 * fixedPaddingX;
         public double OuterHeight => InnerHeight + 2 * fixedPaddingY;
-        public double absX => fixedX + fixedOffsetX + absOffsetX + fixedMarginX;
+        public double absX => fixedX + fixedOffsetX + fixedMarginX;
         public double absY => fixedY + fixedOffsetY + absOffsetY + fixedMarginY;
         public double drawX => absX + fixedPaddingX;
         public double drawY => absY + fixedPaddingY;
@@ -141,10 +138,9 @@ namespace Vintagestory.API.Client
 
     public class CairoFont
     {
-        public double FontSize;
-        public static CairoFont WhiteSmallText() => new CairoFont { FontSize = 14 };
-        public static CairoFont WhiteSmallishText() => new CairoFont { FontSize = 16 };
-        public static CairoFont WhiteDetailText() => new CairoFont { FontSize = 12 };
+        public static CairoFont WhiteSmallText() => new CairoFont();
+        public static CairoFont WhiteSmallishText() => new CairoFont();
+        public static CairoFont WhiteDetailText() => new CairoFont();
     }
 
     public static class GuiStyle
@@ -156,7 +152,6 @@ namespace Vintagestory.API.Client
     public class GuiElement
     {
         public string Key;
-        public string Kind;
         public ElementBounds Bounds;
         public virtual string Text { get; set; }
     }
@@ -195,15 +190,13 @@ namespace Vintagestory.API.Client
 
     public class GuiComposer
     {
-        public string DialogName;
         public ElementBounds Bounds;
         public List<GuiElement> Elements = new List<GuiElement>();
 
-        public GuiComposer(string dialogName, ElementBounds bounds) { DialogName = dialogName; Bounds = bounds; }
+        public GuiComposer(ElementBounds bounds) { Bounds = bounds; }
 
-        private GuiComposer Add(GuiElement element, string kind, ElementBounds bounds, string key, string text = null)
+        private GuiComposer Add(GuiElement element, ElementBounds bounds, string key, string text = null)
         {
-            element.Kind = kind;
             element.Bounds = bounds;
             element.Key = key;
             element.Text = text;
@@ -211,18 +204,18 @@ namespace Vintagestory.API.Client
             return this;
         }
 
-        public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f) => Add(new GuiElement(), "background", bounds, null);
-        public GuiComposer AddGameOverlay(ElementBounds bounds, double[] backgroundColor = null) => Add(new GuiElement(), "overlay", bounds, null);
+        public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f) => Add(new GuiElement(), bounds, null);
+        public GuiComposer AddGameOverlay(ElementBounds bounds, double[] backgroundColor = null) => Add(new GuiElement(), bounds, null);
         public GuiComposer BeginChildElements(ElementBounds bounds) => this;
         public GuiComposer EndChildElements() => this;
-        public GuiComposer AddStaticCustomDraw(ElementBounds bounds, DrawDelegateWithBounds onRender) => Add(new GuiElementCustomDraw { OnDraw = onRender }, "customdraw", bounds, null);
-        public GuiComposer AddStaticText(string text, CairoFont font, ElementBounds bounds, string key = null) => Add(new GuiElement(), "statictext", bounds, key, text);
-        public GuiComposer AddDynamicText(string text, CairoFont font, ElementBounds bounds, string key = null) => Add(new GuiElementDynamicText(), "dynamictext", bounds, key, text);
-        public GuiComposer AddHoverText(string text, CairoFont font, int width, ElementBounds bounds, string key = null) => Add(new GuiElement(), "hovertext", bounds, key, text);
-        public GuiComposer AddDialogTitleBar(string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null) => Add(new GuiElementDialogTitleBar { OnClose = onClose }, "titlebar", bounds, "title", text);
-        public GuiComposer AddSwitch(Action<bool> onToggle, ElementBounds bounds, string key = null, double size = 30, double padding = 4) => Add(new GuiElementSwitch { Handler = onToggle }, "switch", bounds, key);
+        public GuiComposer AddStaticCustomDraw(ElementBounds bounds, DrawDelegateWithBounds onRender) => Add(new GuiElementCustomDraw { OnDraw = onRender }, bounds, null);
+        public GuiComposer AddStaticText(string text, CairoFont font, ElementBounds bounds, string key = null) => Add(new GuiElement(), bounds, key, text);
+        public GuiComposer AddDynamicText(string text, CairoFont font, ElementBounds bounds, string key = null) => Add(new GuiElementDynamicText(), bounds, key, text);
+        public GuiComposer AddHoverText(string text, CairoFont font, int width, ElementBounds bounds, string key = null) => Add(new GuiElement(), bounds, key, text);
+        public GuiComposer AddDialogTitleBar(string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null) => Add(new GuiElementDialogTitleBar { OnClose = onClose }, bounds, "title", text);
+        public GuiComposer AddSwitch(Action<bool> onToggle, ElementBounds bounds, string key = null, double size = 30, double padding = 4) => Add(new GuiElementSwitch { Handler = onToggle }, bounds, key);
         public GuiComposer AddDropDown(string[] values, string[] names, int selectedIndex, SelectionChangedDelegate onSelectionChanged, ElementBounds bounds, string key = null)
-            => Add(new GuiElementDropDown { Values = values, Names = names, SelectedIndex = selectedIndex, Handler = onSelectionChanged }, "dropdown", bounds, key);
+            => Add(new GuiElementDropDown { Values = values, Names = names, SelectedIndex = selectedIndex, Handler = onSelectionChanged }, bounds, key);
 
         /// <summary>Composes the dialog: runs the static custom draw callbacks once.</summary>
         public GuiComposer Compose(bool focusFirstElement = true)
@@ -285,8 +278,6 @@ namespace Vintagestory.API.Client
 
     public abstract class BitmapRef : IDisposable
     {
-        public abstract int Width { get; }
-        public abstract int Height { get; }
         public virtual void Dispose() { }
     }
 
@@ -294,19 +285,13 @@ namespace Vintagestory.API.Client
     public class BitmapExternal : BitmapRef
     {
         public byte[] bmp;
-        private readonly int width, height;
 
         public BitmapExternal(byte[] pngData)
         {
             byte[] signature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
             if (pngData.Length < 24 || !pngData.Take(8).SequenceEqual(signature)) throw new FormatException("Not a PNG image");
             bmp = pngData;
-            width = (pngData[16] << 24) | (pngData[17] << 16) | (pngData[18] << 8) | pngData[19];
-            height = (pngData[20] << 24) | (pngData[21] << 16) | (pngData[22] << 8) | pngData[23];
         }
-
-        public override int Width => width;
-        public override int Height => height;
     }
 
     public class CustomMeshDataPartInt
@@ -331,17 +316,15 @@ namespace Vintagestory.API.Client
         public int FlagsCount;
         public CustomMeshDataPartInt CustomInts;
         public CustomMeshDataPartFloat CustomFloats;
-        public Vec3f Translation = new Vec3f();
 
         public void AddMeshData(MeshData data) { if (data != null) Parts.AddRange(data.Parts); }
-        public MeshData Translate(Vec3f offset) { Translation.Add(offset.X, offset.Y, offset.Z); return this; }
+        public MeshData Translate(Vec3f offset) => this;
         public MeshData Rotate(Vec3f origin, float radX, float radY, float radZ) => this;
         public void Clear() => Parts.Clear();
     }
 
     public class TextureAtlasPosition
     {
-        public int atlasTextureId;
     }
 
     public interface ITexPositionSource

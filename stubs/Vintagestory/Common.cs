@@ -80,15 +80,12 @@ namespace Vintagestory.API.Common
         void Event(string format, params object[] args);
         void Notification(string format, params object[] args);
         void Warning(string format, params object[] args);
-        void Error(string format, params object[] args);
         void Debug(string format, params object[] args);
         void VerboseDebug(string format, params object[] args);
     }
 
     public interface IAsset
     {
-        AssetLocation Location { get; }
-        byte[] Data { get; }
         T ToObject<T>();
         BitmapRef ToBitmap(ICoreClientAPI capi);
     }
@@ -117,7 +114,6 @@ namespace Vintagestory.API.Common
         void RegisterItemClass(string className, Type itemType);
         void RegisterBlockEntityClass(string className, Type blockEntityType);
         void RegisterBlockEntityBehaviorClass(string className, Type blockEntityBehaviorType);
-        void RegisterBlockBehaviorClass(string className, Type blockBehaviorType);
         T LoadModConfig<T>(string filename);
         void StoreModConfig<T>(T jsonSerializeableData, string filename);
     }
@@ -128,7 +124,6 @@ namespace Vintagestory.API.Common
         public virtual void Start(ICoreAPI api) { }
         public virtual void StartClientSide(ICoreClientAPI api) { }
         public virtual void StartServerSide(Server.ICoreServerAPI api) { }
-        public virtual void Dispose() { }
     }
 
     public interface IGameCalendar
@@ -137,9 +132,6 @@ namespace Vintagestory.API.Common
         double TotalDays { get; }
         float HourOfDay { get; }
         float HoursPerDay { get; }
-        int DaysPerMonth { get; }
-        int Month { get; }
-        int Year { get; }
         EnumSeason GetSeason(BlockPos pos);
         string PrettyDate();
     }
@@ -158,7 +150,6 @@ namespace Vintagestory.API.Common
 
     public interface IPlayer
     {
-        string PlayerName { get; }
         string PlayerUID { get; }
         EntityPlayer Entity { get; }
         IPlayerInventoryManager InventoryManager { get; }
@@ -178,8 +169,6 @@ namespace Vintagestory.API.Common
         ITreeAttribute Config { get; }
         IPlayer[] AllPlayers { get; }
         IPlayer[] AllOnlinePlayers { get; }
-        List<Block> Blocks { get; }
-        List<Item> Items { get; }
         List<CollectibleObject> Collectibles { get; }
         IPlayer PlayerByUid(string playerUid);
         Block GetBlock(int blockId);
@@ -234,14 +223,11 @@ namespace Vintagestory.API.Common
     {
         public BlockPos Position;
         public BlockFacing Face;
-        public Vec3d HitPosition = new Vec3d(0.5, 0.5, 0.5);
-        public bool DidOffset;
-        public BlockSelection Clone() => new BlockSelection { Position = Position?.Copy(), Face = Face, HitPosition = HitPosition, DidOffset = DidOffset };
+        public BlockSelection Clone() => new BlockSelection { Position = Position?.Copy(), Face = Face };
     }
 
     public class EntitySelection
     {
-        public Entity Entity;
     }
 
     public delegate ItemStack[] WorldInteractionMatcherDelegate(WorldInteraction wi, BlockSelection blockSelection, EntitySelection entitySelection);
@@ -274,7 +260,6 @@ namespace Vintagestory.API.Common
 
     public class CompositeTexture
     {
-        public AssetLocation Base;
         public BakedCompositeTexture Baked = new BakedCompositeTexture();
     }
 
@@ -307,22 +292,16 @@ namespace Vintagestory.API.Common
 
     public class SimpleParticleProperties : IParticlePropertiesProvider
     {
-        public float MinQuantity, AddQuantity;
         public int Color;
         public Vec3d MinPos, AddPos;
-        public Vec3f MinVelocity, MaxVelocity;
-        public float LifeLength, GravityEffect, MinSize, MaxSize;
-        public EnumParticleModel ParticleModel;
         public EvolvingNatFloat SizeEvolve;
         public bool SelfPropelled;
 
         public SimpleParticleProperties(float minQuantity, float maxQuantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity,
             float lifeLength = 1, float gravityEffect = 1, float minSize = 1, float maxSize = 1, EnumParticleModel model = EnumParticleModel.Cube)
         {
-            MinQuantity = minQuantity; AddQuantity = maxQuantity - minQuantity; Color = color; MinPos = minPos;
+            Color = color; MinPos = minPos;
             AddPos = new Vec3d(maxPos.X - minPos.X, maxPos.Y - minPos.Y, maxPos.Z - minPos.Z);
-            MinVelocity = minVelocity; MaxVelocity = maxVelocity; LifeLength = lifeLength; GravityEffect = gravityEffect;
-            MinSize = minSize; MaxSize = maxSize; ParticleModel = model;
         }
     }
 
@@ -350,11 +329,9 @@ namespace Vintagestory.API.Common
     {
         public int Id;
         public AssetLocation Code;
-        public string Class;
         public JsonObject Attributes;
         public CombustibleProperties CombustibleProps;
         public int Durability;
-        public int MaxStackSize = 64;
         public VariantDictionary Variant = new VariantDictionary();
         public string VariantBaseCode;
         protected ICoreAPI api;
@@ -418,7 +395,6 @@ namespace Vintagestory.API.Common
     public class Item : CollectibleObject
     {
         public override EnumItemClass ItemClass => EnumItemClass.Item;
-        public int ItemId => Id;
     }
 
     public class ItemStack
@@ -434,7 +410,6 @@ namespace Vintagestory.API.Common
         public Item Item => Collectible as Item;
         public Block Block => Collectible as Block;
         public EnumItemClass Class => Collectible?.ItemClass ?? EnumItemClass.Item;
-        public int Id => Collectible?.Id ?? 0;
 
         public ItemStack Clone() => new ItemStack { Collectible = Collectible, StackSize = StackSize, Attributes = Attributes.Clone() };
 
@@ -487,17 +462,14 @@ namespace Vintagestory.API.Common
         private readonly ItemSlot[] slots;
         private ITreeAttribute unresolved;
         public ICoreAPI Api;
-        public string InventoryID;
 
         public InventoryGeneric(int quantitySlots, string invId, ICoreAPI api, object onNewSlot = null)
         {
             slots = Enumerable.Range(0, quantitySlots).Select(_ => new ItemSlot()).ToArray();
-            InventoryID = invId;
             Api = api;
         }
 
         public ItemSlot this[int slotId] => slots[slotId];
-        public int Count => slots.Length;
 
         public void FromTreeAttributes(ITreeAttribute tree)
         {

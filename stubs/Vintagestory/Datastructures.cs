@@ -6,7 +6,6 @@ namespace Vintagestory.API.Datastructures
 {
     public interface ITreeAttribute
     {
-        bool HasAttribute(string key);
         object this[string key] { get; set; }
         bool GetBool(string key, bool defaultValue = false);
         int GetInt(string key, int defaultValue = 0);
@@ -27,7 +26,6 @@ namespace Vintagestory.API.Datastructures
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public bool HasAttribute(string key) => values.ContainsKey(key);
         public object this[string key]
         {
             get => values.TryGetValue(key, out var v) ? v : null;

@@ -14,7 +14,6 @@ namespace Vintagestory.API.Common.Entities
     public class Entity
     {
         public IWorldAccessor World;
-        public ICoreAPI Api => World?.Api;
         public EntityPos Pos = new EntityPos();
         public EntityPos ServerPos = new EntityPos();
     }

@@ -21,7 +21,6 @@ namespace Vintagestory
 {
     public class ModInfo
     {
-        public string Type;
         public string Name;
         public string ModID;
         public string Version;
@@ -170,11 +169,6 @@ namespace Vintagestory
             }
         }
 
-        public void SetGameMode(EnumGameMode mode)
-        {
-            foreach (SideApi side in Sides) side.World.Players[0].WorldData.CurrentGameMode = mode;
-        }
-
         /// <summary>Puts a stack of the given block or item into the player's active hotbar slot (null empties it).</summary>
         public ItemSlot Hold(string code, int quantity = 1)
         {
@@ -200,7 +194,7 @@ namespace Vintagestory
         public bool PlaceHeld(BlockPos pos, BlockFacing face)
         {
             ItemSlot slot = Player.InventoryManager.ActiveHotbarSlot;
-            var sel = new BlockSelection { Position = pos.AddCopy(face), Face = face, DidOffset = true };
+            var sel = new BlockSelection { Position = pos.AddCopy(face), Face = face };
             string failureCode = null;
             bool placed = slot.Itemstack?.Block?.TryPlaceBlock(Server.World, Player, slot.Itemstack, sel, ref failureCode) == true;
             if (placed && Player.WorldData.CurrentGameMode != EnumGameMode.Creative) slot.TakeOut(1);
@@ -405,7 +399,6 @@ namespace Vintagestory
             RegisterBlockClass("BlockDoor", typeof(BlockDoor));
             RegisterBlockClass("BlockWaterfall", typeof(BlockWaterfall));
             RegisterBlockClass("BlockAxle", typeof(BlockAxle));
-            RegisterBlockClass("BlockAngledGears", typeof(BlockAngledGears));
             RegisterBlockEntityClass("GenericContainer", typeof(BlockEntityGenericContainer));
             RegisterBlockBehaviorClass("CanIgnite", typeof(BlockBehaviorCanIgnite));
             RegisterBlockBehaviorClass("HorizontalOrientable", typeof(BlockBehaviorHorizontalOrientable));
@@ -460,10 +453,8 @@ namespace Vintagestory
                 collectible.VariantBaseCode = (string)type["code"];
                 collectible.Code = new AssetLocation(domain, string.Join("-", new[] { collectible.VariantBaseCode }.Concat(states)));
                 for (int i = 0; i < groups.Count; i++) collectible.Variant[groups[i].Code] = states[i];
-                collectible.Class = className;
                 collectible.Attributes = type["attributes"] != null ? new JsonObject(type["attributes"]) : null;
                 collectible.Durability = (int?)type["durability"] ?? 0;
-                collectible.MaxStackSize = (int?)type["maxstacksize"] ?? 64;
                 collectible.CombustibleProps = type["combustibleProps"]?.ToObject<CombustibleProperties>();
                 if (collectible is Block block)
                 {

@@ -185,13 +185,11 @@ namespace Vintagestory.GameContent
     /// <summary>A block falling as an entity; the stand-in does not simulate its fall.</summary>
     public class EntityBlockFalling : Entity
     {
-        public Block Block;
         public BlockPos initialPos;
         public bool DoRemoveBlock = true;
 
         public EntityBlockFalling(Block block, BlockEntity blockEntity, BlockPos initialPos, AssetLocation fallSound, float impactDamageMul, bool canFallSideways, float dustIntensity)
         {
-            Block = block;
             this.initialPos = initialPos.Copy();
             Pos.SetPos(initialPos.X + 0.5, initialPos.Y, initialPos.Z + 0.5);
             ServerPos.SetPos(initialPos.X + 0.5, initialPos.Y, initialPos.Z + 0.5);

@@ -23,7 +23,6 @@ namespace Vintagestory.API.MathTools
         public BlockPos WestCopy(int length = 1) => AddCopy(-length, 0, 0);
         public BlockPos UpCopy(int length = 1) => AddCopy(0, length, 0);
         public BlockPos DownCopy(int length = 1) => AddCopy(0, -length, 0);
-        public BlockPos Set(int x, int y, int z) { X = x; Y = y; Z = z; return this; }
         public Vec3d ToVec3d() => new Vec3d(X, Y, Z);
         public Vec3f ToVec3f() => new Vec3f(X, Y, Z);
 
@@ -46,7 +45,6 @@ namespace Vintagestory.API.MathTools
         public Vec3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Vec3d Add(double x, double y, double z) { X += x; Y += y; Z += z; return this; }
         public Vec3d Set(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
-        public BlockPos AsBlockPos => new BlockPos((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z));
         public double DistanceTo(Vec3d other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y) + (Z - other.Z) * (Z - other.Z));
     }
 
@@ -105,10 +103,8 @@ namespace Vintagestory.API.MathTools
     public class NatFloat
     {
         public float avg;
-        public float var;
-        public EnumDistribution dist;
         public NatFloat() { }
-        public NatFloat(float averagevalue, float variance, EnumDistribution distribution) { avg = averagevalue; var = variance; dist = distribution; }
+        public NatFloat(float averagevalue, float variance, EnumDistribution distribution) { avg = averagevalue; }
         public static NatFloat createUniform(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
     }
 

@@ -29,8 +29,6 @@ namespace Vintagestory.API.Server
     public interface IServerEventAPI
     {
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
-        long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0);
-        void UnregisterGameTickListener(long listenerId);
     }
 
     public interface IServerConfig
@@ -45,7 +43,6 @@ namespace Vintagestory.API.Server
 
     public interface IServerNetworkChannel
     {
-        string ChannelName { get; }
         IServerNetworkChannel RegisterMessageType(Type type);
         IServerNetworkChannel RegisterMessageType<T>();
         IServerNetworkChannel SetMessageHandler<T>(NetworkClientMessageHandler<T> handler);
@@ -66,8 +63,6 @@ namespace Vintagestory.API.Server
 
     public interface ILandClaimAPI
     {
-        List<LandClaim> All { get; }
         LandClaim[] Get(BlockPos pos);
-        void Add(LandClaim claim);
     }
 }

@@ -83,9 +83,6 @@ namespace Vintagestory
             if (runPhaseHandlers.TryGetValue(runPhase, out var list)) foreach (Action handler in list) handler();
         }
 
-        public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0) => World.RegisterGameTickListener(onGameTick, millisecondInterval, initialDelayOffsetMs);
-        public void UnregisterGameTickListener(long listenerId) => World.UnregisterGameTickListener(listenerId);
-
         public IServerNetworkChannel RegisterChannel(string channelName)
             => Channels[channelName] = new NetworkChannel(channelName, () => game.Client?.Channels.GetValueOrDefault(channelName), () => null);
     }
@@ -124,12 +121,12 @@ namespace Vintagestory
         public void UnregisterGameTickListener(long listenerId) => World.UnregisterGameTickListener(listenerId);
 
         public void RegisterHotKey(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.GUIOrOtherControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false)
-            => HotKeys[hotkeyCode] = new HotKey { Code = hotkeyCode, Name = name, KeyCombinationType = type, CurrentMapping = new KeyCombination { KeyCode = (int)key, Alt = altPressed, Ctrl = ctrlPressed, Shift = shiftPressed } };
+            => HotKeys[hotkeyCode] = new HotKey { CurrentMapping = new KeyCombination { KeyCode = (int)key, Alt = altPressed, Ctrl = ctrlPressed, Shift = shiftPressed } };
 
         public void SetHotKeyHandler(string hotkeyCode, ActionConsumable<KeyCombination> handler) => HotKeys[hotkeyCode].Handler = handler;
         public HotKey GetHotKeyByCode(string toggleKeyCombinationCode) => HotKeys.GetValueOrDefault(toggleKeyCombinationCode);
 
-        public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer(dialogName, bounds);
+        public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer(bounds);
         public List<ElementBounds> GetDialogBoundsInArea(EnumDialogArea area)
             => OpenedGuis.Select(d => d.SingleComposer?.Bounds).Where(b => b != null && b.Alignment == area).ToList();
 
