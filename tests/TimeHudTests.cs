@@ -46,6 +46,16 @@ namespace Tests
         }
 
         [Fact]
+        public void BeforeTheCalendarIsLoadedItWarnsInsteadOfFailing()
+        {
+            StartInSummer();
+            Game.CalendarLoaded = false;
+            Game.Tick(5000);
+
+            Assert.Contains(Game.Log, line => line.Contains("Warning") && line.Contains("TickTack calendar is not loaded yet"));
+        }
+
+        [Fact]
         public void ShowsFahrenheitAndThePlayersOnlineInMultiplayer()
         {
             StartInSummer(singlePlayer: false, settings: "{ \"ShowTemperatureAsFahrenheit\": true }");

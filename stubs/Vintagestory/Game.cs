@@ -37,6 +37,8 @@ namespace Vintagestory
     public class Game
     {
         public GameCalendar Calendar { get; } = new GameCalendar();
+        /// <summary>False while the worlds have no calendar yet (it reaches the client after joining).</summary>
+        public bool CalendarLoaded { get; set; } = true;
         public long ElapsedMilliseconds { get; private set; }
         public int Seed { get; set; } = 1234567;
         public ITreeAttribute WorldConfig { get; } = new TreeAttribute();

@@ -71,7 +71,7 @@ namespace Vintagestory
         public EnumAppSide Side => Api.Side;
         public ILogger Logger => Api.Logger;
         public IBlockAccessor BlockAccessor => this;
-        public IGameCalendar Calendar => game.Calendar;
+        public IGameCalendar Calendar => game.CalendarLoaded ? game.Calendar : null;
         public long ElapsedMilliseconds => game.ElapsedMilliseconds;
         public Random Rand { get; } = new Random(1);
         public int Seed => game.Seed;

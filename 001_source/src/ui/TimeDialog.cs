@@ -137,12 +137,12 @@ namespace hudlock.src.ui
 		private void RenderTime()
 		{
 			IGameCalendar calendar = capi.World.Calendar;
-			season = getSesionAtPlayer(calendar, capi.World.Player);
 
 			string dateTimeInformation = "";
 
 			if (calendar != null)
 			{
+				season = getSesionAtPlayer(calendar, capi.World.Player);
 				localBuilder.Clear();
 				localBuilder.AppendFormat("{0}, {1}", getSeasonString(season), getTemperature(capi.World.Player));
 				dateTimeInformation = calendar.PrettyDate();

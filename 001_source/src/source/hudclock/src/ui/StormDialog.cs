@@ -96,6 +96,7 @@ namespace hudclock.src.ui
 
 		private void TickClient(float t1)
 		{
+			if (capi.World.Calendar == null) return;
 			controller.UpdateTemporalStormData();
 			this.UpdateTexts();
 		}
