@@ -16,6 +16,7 @@ namespace hudclock.src.ui
 		private long claimInfoTickListenerId = 0;
 		private int maxConnectionTries = 6;
 		private int currentConnectionTries = 0;
+		private string claimedBy = "";
 
 		#endregion
 
@@ -77,6 +78,7 @@ namespace hudclock.src.ui
 
 		private void onServerMessageResponse(ClaimInfoData networkMessage)
 		{
+			claimedBy = networkMessage.ClaimedBy;
 			if (networkMessage.ClaimedBy.Length > 0)
 			{
 				UpdateText(networkMessage.ClaimedBy);
@@ -110,7 +112,7 @@ namespace hudclock.src.ui
 
 		internal void ToggleOpenClose()
 		{
-			if (ShowClaimArea)
+			if (ShowClaimArea && claimedBy.Length > 0)
 			{
 				TryOpen();
 			}
