@@ -54,6 +54,14 @@ namespace Tests
             Assert.Equal("up", StateAt(Plate));
             Assert.Equal("closed", StateAt(Door));
             Assert.Equal("closed", StateAt(PortcullisModel));
+
+            Game.StandOn(Plate);
+            Game.Tick(300);
+            Assert.Equal("opened", StateAt(Door));
+            Game.MovePlayer(8.5, 1, 8.5);
+            Game.Tick(7400);
+            Assert.Equal("up", StateAt(Plate));
+            Assert.Equal("closed", StateAt(Door));
         }
     }
 }

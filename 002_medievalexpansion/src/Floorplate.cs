@@ -91,6 +91,7 @@ namespace gates.src.blockentity
 
         internal void OnEntityCollide(Entity entity)
         {
+            if (!determineIsPlayerOfEntity(entity)) return;
             lastCollideMillisPlayer = Api.World.ElapsedMilliseconds;
             byPlayer = DeterminePlayerOfEntiy(entity);
 
