@@ -79,6 +79,7 @@ namespace Tests
             PlaceBrazier("creative");
             Game.Tick(2000);
             Assert.Equal("lit", BurnState);
+            Assert.Empty(Game.Client.World.GetBlock(Pos).GetPlacedBlockInteractionHelp(Game.Client.World, new BlockSelection { Position = Pos }, Game.Client.World.Player));
             Game.Tick(600 * 1000);
             Assert.Equal("lit", BurnState);
         }

@@ -11,12 +11,13 @@ namespace medievalexpansion.src.block
 
     public class BlockFireBrazier : Block
     {
-        private WorldInteraction[] interactions;
+        private WorldInteraction[] interactions = new WorldInteraction[0];
 
         public bool IsInfinite { get; private set; }
 
         public override void OnLoaded(ICoreAPI api)
         {
+            base.OnLoaded(api);
             if (api.Side != EnumAppSide.Client)
             {
                 return;
