@@ -11,6 +11,7 @@ namespace Tests
         private static readonly BlockPos Door = new BlockPos(5, 2, 5), Normal = new BlockPos(6, 2, 5), Output = new BlockPos(7, 2, 5);
 
         private bool Watered(BlockPos pos) => ((BEWaterWheelPenstock)Game.BlockEntityAt(pos)).Watered;
+        private bool ClientWatered(BlockPos pos) => ((BEWaterWheelPenstock)Game.Client.World.GetBlockEntity(pos)).Watered;
         private string FluidBelowOutput => Game.Server.World.GetBlock(Output.DownCopy(), BlockLayersAccess.Fluid).Code.ToString();
 
         [Fact]
@@ -53,6 +54,33 @@ namespace Tests
             var drops = Game.Server.World.Entities.OfType<EntityItem>().Select(e => e.Itemstack.Collectible.Code.ToString()).ToList();
             Assert.Contains("medievalexpansion:waterwheelpenstock-door-north", drops);
             Assert.Contains("medievalexpansion:penstockhatch-oak", drops);
+        }
+    
+        [Fact]
+        public void TheClientSeesTheChainDryWhenItsWaterOrItsUpstreamPartIsGone()
+        {
+            Start("002_medievalexpansion");
+            Game.SetBlock("game:water-still-7", Door.WestCopy());
+            Game.SetBlock("medievalexpansion:waterwheelpenstock-door-west", Door);
+            Game.SetBlock("medievalexpansion:waterwheelpenstock-normal-west", Normal);
+            Game.SetBlock("medievalexpansion:waterwheelpenstock-output-west", Output);
+            Game.Hold("medievalexpansion:penstockhatch-oak");
+            Game.Interact(Door);
+            Game.Hold(null);
+            Game.Interact(Door);
+            Game.Tick(1500);
+            Assert.True(ClientWatered(Output));
+
+            Game.Break(Normal);
+            Game.Tick(500);
+            Assert.False(ClientWatered(Output));
+
+            Game.Server.World.SetBlock(0, Door.WestCopy(), BlockLayersAccess.Fluid);
+            Game.Tick(500);
+            Assert.False(ClientWatered(Door));
+            int redraws = Game.Client.World.Recorded.Count(r => r.StartsWith("mesh medievalexpansion:waterwheelpenstock-door"));
+            Game.Tick(2000);
+            Assert.Equal(redraws, Game.Client.World.Recorded.Count(r => r.StartsWith("mesh medievalexpansion:waterwheelpenstock-door")));
         }
     }
 }

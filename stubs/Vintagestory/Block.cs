@@ -194,7 +194,7 @@ namespace Vintagestory.API.Common
 
         public virtual void OnBlockRemoved() { foreach (var b in Behaviors) b.OnBlockRemoved(); }
         public virtual void OnBlockBroken(IPlayer byPlayer = null) { foreach (var b in Behaviors) b.OnBlockBroken(byPlayer); }
-        public virtual void OnBlockUnloaded() { }
+        public virtual void OnBlockUnloaded() { foreach (var b in Behaviors) b.OnBlockUnloaded(); }
         public virtual void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve) { foreach (var b in Behaviors) b.FromTreeAttributes(tree, worldAccessForResolve); }
         public virtual void ToTreeAttributes(ITreeAttribute tree) { foreach (var b in Behaviors) b.ToTreeAttributes(tree); }
         public virtual void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc) { foreach (var b in Behaviors) b.GetBlockInfo(forPlayer, dsc); }
@@ -225,6 +225,7 @@ namespace Vintagestory.API.Common
 
         public virtual void OnBlockRemoved() { }
         public virtual void OnBlockBroken(IPlayer byPlayer = null) { }
+        public virtual void OnBlockUnloaded() { }
         public virtual void ToTreeAttributes(ITreeAttribute tree) { }
         public virtual void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve) { }
         public virtual void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc) { }

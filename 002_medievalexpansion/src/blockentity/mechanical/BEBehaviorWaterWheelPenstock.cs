@@ -102,6 +102,7 @@ namespace medievalexpansion.src.blockentity.mechanical
             }
             else
             {
+                beforeState = GetBlockEntityPenstock().Watered;
                 GetBlockEntityPenstock().Watered = false;
             }
             if (beforeState)
@@ -115,7 +116,7 @@ namespace medievalexpansion.src.blockentity.mechanical
         {
             BlockPos testPos = GetBlockEntityPenstock().Pos.AddCopy(GetBlockEntityPenstock().Facing);
             var block = Api.World.BlockAccessor.GetBlock(testPos);
-            beforeState = GetBlockEntityPenstock().Watered != GetBlockEntityPenstock().IsOpen;
+            bool wasWatered = GetBlockEntityPenstock().Watered;
 
             if (block.Code.Path.StartsWith("water-") && block.LiquidLevel > 2 && GetBlockEntityPenstock().IsOpen)
             {
@@ -125,6 +126,7 @@ namespace medievalexpansion.src.blockentity.mechanical
             {
                 GetBlockEntityPenstock().Watered = false;
             }
+            beforeState = wasWatered != GetBlockEntityPenstock().Watered;
             if (beforeState)
             {
                 beforeState = false;
@@ -146,6 +148,12 @@ namespace medievalexpansion.src.blockentity.mechanical
             }
             base.OnBlockBroken(byPlayer);
 
+        }
+
+        public override void OnBlockUnloaded()
+        {
+            Api.World.UnregisterGameTickListener(gametickId);
+            base.OnBlockUnloaded();
         }
 
     }
