@@ -26,6 +26,8 @@ namespace Tests
             Assert.All(portcullis, p => Assert.Equal("gates", Game.BlockAt(p).Code.Domain));
 
             Thread.Sleep(6000);
+            Assert.Equal("gates", Game.BlockAt(Old).Code.Domain);
+            Game.Tick(50);
 
             Assert.Equal("medievalexpansion:portcullis3x3-model-closed-north", Game.BlockAt(Old).Code.ToString());
             Assert.All(portcullis.Skip(1), p => Assert.Equal("medievalexpansion:portcullis3x3-spacer-closed-north", Game.BlockAt(p).Code.ToString()));

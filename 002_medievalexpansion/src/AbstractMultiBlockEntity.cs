@@ -132,7 +132,7 @@ namespace gates.src.blockentity
 
             if (OwnBlock.Code.Domain.ToLower().Equals("gates"))
             {
-                if (OwnBlock.Code.Path.ToLower().Contains("model"))
+                if (OwnBlock.Code.Path.ToLower().Contains("model") && api.Side == EnumAppSide.Server)
                 {
                     Repairer.Instance.TryRepair(OwnBlock, CurrentPos);
                 }

@@ -181,6 +181,7 @@ namespace Vintagestory.API.Common
         Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
         long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0);
         void UnregisterGameTickListener(long listenerId);
+        long RegisterCallback(Action<float> OnTimePassed, int millisecondDelay);
         int ApplyColorMapOnRgba(string climateColorMap, string seasonColorMap, int color, int rain, int temp, bool flipRb = true);
     }
 

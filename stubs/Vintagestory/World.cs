@@ -52,6 +52,7 @@ namespace Vintagestory
             public int Interval;
             public long NextDue;
             public long LastRun;
+            public bool Once;
         }
 
         protected readonly Game game;
@@ -128,11 +129,17 @@ namespace Vintagestory
         // ---- tick listeners
 
         public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0)
+            => AddListener(onGameTick, millisecondInterval, initialDelayOffsetMs, false);
+
+        /// <summary>Runs the handler once, on a game tick after the delay (safe to call from any thread).</summary>
+        public long RegisterCallback(Action<float> onTimePassed, int millisecondDelay) => AddListener(onTimePassed, millisecondDelay, 0, true);
+
+        private long AddListener(Action<float> handler, int millisecondInterval, int initialDelayOffsetMs, bool once)
         {
             lock (listeners)
             {
                 long id = nextListenerId++;
-                listeners[id] = new TickListener { Id = id, Handler = onGameTick, Interval = millisecondInterval, NextDue = ElapsedMilliseconds + millisecondInterval + initialDelayOffsetMs, LastRun = ElapsedMilliseconds };
+                listeners[id] = new TickListener { Id = id, Handler = handler, Interval = millisecondInterval, NextDue = ElapsedMilliseconds + millisecondInterval + initialDelayOffsetMs, LastRun = ElapsedMilliseconds, Once = once };
                 return id;
             }
         }
@@ -154,7 +161,11 @@ namespace Vintagestory
             lock (listeners) due = listeners.Values.Where(l => ElapsedMilliseconds >= l.NextDue).ToArray();
             foreach (var listener in due)
             {
-                lock (listeners) if (!listeners.ContainsKey(listener.Id)) continue;
+                lock (listeners)
+                {
+                    if (!listeners.ContainsKey(listener.Id)) continue;
+                    if (listener.Once) listeners.Remove(listener.Id);
+                }
                 float dt = (ElapsedMilliseconds - listener.LastRun) / 1000f;
                 listener.LastRun = ElapsedMilliseconds;
                 listener.NextDue = ElapsedMilliseconds + Math.Max(listener.Interval, 1);

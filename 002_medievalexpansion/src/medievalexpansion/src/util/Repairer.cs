@@ -48,20 +48,24 @@ namespace medievalexpansion.src.util
             return Task.Run(async () =>
             {
                 await Task.Delay(5000);
-                if(!repairing)
+                // the world and blocks2Repair are touched on the main thread only
+                api.World.RegisterCallback(_ =>
                 {
-                    repairing = true;
-                    while (blocks2Repair.Count > 0)
+                    if(!repairing)
                     {
-                        foreach (var item in blocks2Repair)
+                        repairing = true;
+                        while (blocks2Repair.Count > 0)
                         {
-                            RepairData(item.Value);
-                            blocks2Repair.Remove(item.Key);
-                            break;
+                            foreach (var item in blocks2Repair)
+                            {
+                                RepairData(item.Value);
+                                blocks2Repair.Remove(item.Key);
+                                break;
+                            }
                         }
+                        repairing = false;
                     }
-                    repairing = false;
-                }
+                }, 0);
             });
         }
 
