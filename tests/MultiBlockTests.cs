@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Xunit;
 
@@ -63,6 +64,10 @@ namespace Tests
             Game.Interact(Origin);
             Game.Tick(50 * 31 + 200);
             Assert.All(CodesAt(upright.Concat(flat).Append(Origin)), code => Assert.EndsWith("-opened-north", code));
+
+            Game.Server.World.ExchangeBlock(Game.Server.World.GetBlock(new AssetLocation("game:soil")).BlockId, Origin);
+            Assert.True(Game.Interact(flat[0]));
+            Assert.True(Game.Interact(upright[0]));
         }
     }
 }

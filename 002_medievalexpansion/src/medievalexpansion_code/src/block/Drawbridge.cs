@@ -65,7 +65,7 @@ namespace gates.src.block
                 BlockSelection blockselclone = blockSel.Clone();
                 blockselclone.Position = cloneblockpos;
                 Drawbridge be = GetBlock<Drawbridge>(cloneblockpos, world);
-                be.OnBlockInteractStart(world, byPlayer, blockselclone);
+                if (be?.Code.ToString() == ModelBlock().Code.ToString()) be.OnBlockInteractStart(world, byPlayer, blockselclone);
             }
 
             return true;

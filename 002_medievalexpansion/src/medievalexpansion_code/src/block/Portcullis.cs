@@ -35,7 +35,7 @@ namespace gates.src.block
                 BlockSelection blockselclone = blockSel.Clone();
                 blockselclone.Position = cloneblockpos;
                 Portcullis be = GetBlock<Portcullis>(cloneblockpos, world);
-                be.OnBlockInteractStart(world, byPlayer, blockselclone);
+                if (be?.Code.ToString() == ModelBlock().Code.ToString()) be.OnBlockInteractStart(world, byPlayer, blockselclone);
             }
 
             return true;
