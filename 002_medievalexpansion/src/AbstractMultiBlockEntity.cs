@@ -207,6 +207,7 @@ namespace gates.src.blockentity
             base.OnBlockRemoved();
             if (AnimUtil != null)
             {
+                AnimUtil.renderer.Dispose();
                 AnimUtil.StopAnimation(AnimKey);
             }
         }

@@ -68,7 +68,7 @@ namespace medievalexpansion.src.blockentity {
 
     public override void OnBlockBroken(IPlayer byPlayer) {
       UpdateCooling(false, false);
-      base.OnBlockRemoved();
+      base.OnBlockBroken(byPlayer);
     }
 
     public override void ToTreeAttributes(ITreeAttribute tree) {

@@ -19,7 +19,6 @@ namespace medievalexpansion.src.block.mechanical {
     private BlockFacing orientation;
     private WorldInteraction[] interactions;
     private List<AdvancedParticleProperties> particles = new List<AdvancedParticleProperties>();
-    private float lastAngleRad = 0;
 
     public override void OnLoaded(ICoreAPI api) {
       base.OnLoaded(api);
@@ -144,7 +143,7 @@ namespace medievalexpansion.src.block.mechanical {
         BEBehaviorWaterWheel bEBehaviorWaterWheel = this.api.World.BlockAccessor.GetBlockEntity(pos).GetBehavior<BEBehaviorWaterWheel>();
         if (bEBehaviorWaterWheel != null && bEBehaviorWaterWheel.power != null && bEBehaviorWaterWheel.hasSpin && bEBehaviorWaterWheel.power.PowerSetting > 5f) {
 
-          float angleRadDiff = bEBehaviorWaterWheel.AngleRad - lastAngleRad;
+          float angleRadDiff = bEBehaviorWaterWheel.AngleRad - bEBehaviorWaterWheel.lastAngleRad;
 
           if (bEBehaviorWaterWheel.power.type == WaterwheelType.UNDERSHOT) {
             particles.Add(CreateUpSpinWater(bEBehaviorWaterWheel.power, angleRadDiff, bEBehaviorWaterWheel.undershotSplashParticlePos));
@@ -167,7 +166,7 @@ namespace medievalexpansion.src.block.mechanical {
             manager.Spawn(particle);
           }
 
-          lastAngleRad = bEBehaviorWaterWheel.AngleRad;
+          bEBehaviorWaterWheel.lastAngleRad = bEBehaviorWaterWheel.AngleRad;
         }
       } catch (System.NullReferenceException ex) {
         api.World.Logger.Debug("Seems there was a null reference for particles: ");

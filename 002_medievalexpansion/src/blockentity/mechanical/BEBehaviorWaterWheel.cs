@@ -31,6 +31,7 @@ namespace medievalexpansion.src.blockentity.mechanical
         private float damagePerTick = 1f;
 
         public bool hasSpin = false;
+        public float lastAngleRad = 0;
         public WaterwheelPower power;
         public BlockFacing Facing { get; private set; }
         public BlockPos overshotDropParticlePos;

@@ -188,6 +188,7 @@ namespace medievalexpansion.src.blockentity
                         if (!(pile is null) && !pile.IsCooling)
                         {
                             cooling = false;
+                            pile.CheckNeighborCoolers();
                             pile.onRoomTrackerServer(0f);
                             pile.onCoolingTickServer(0f);
                             found = true;
