@@ -37,7 +37,7 @@ namespace Vintagestory
     public class Game
     {
         public GameCalendar Calendar { get; } = new GameCalendar();
-        /// <summary>False while the worlds have no calendar yet (it reaches the client after joining).</summary>
+        /// <summary>False while the calendar is not loaded yet: the worlds then have none.</summary>
         public bool CalendarLoaded { get; set; } = true;
         public long ElapsedMilliseconds { get; private set; }
         public int Seed { get; set; } = 1234567;
