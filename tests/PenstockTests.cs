@@ -55,7 +55,7 @@ namespace Tests
             Assert.Contains("medievalexpansion:waterwheelpenstock-door-north", drops);
             Assert.Contains("medievalexpansion:penstockhatch-oak", drops);
         }
-    
+
         [Fact]
         public void TheClientSeesTheChainDryWhenItsWaterOrItsUpstreamPartIsGone()
         {
