@@ -7,12 +7,12 @@ namespace hudclock.src.busineslogic
 	{
 		protected abstract KeyBindSave DefaultKeyBinding();
 		
-		protected void AssignBinding(KeyBindSave keyBindSaveTimedialog, int keyCode, bool useAlt, bool useCtrl, bool useShift)
+		protected void AssignBinding(KeyBindSave keyBindSave, int keyCode, bool useAlt, bool useCtrl, bool useShift)
 		{
-			keyBindSaveTimedialog.KeyCode = keyCode;
-			keyBindSaveTimedialog.UseAlt = useAlt;
-			keyBindSaveTimedialog.UseCtrl = useCtrl;
-			keyBindSaveTimedialog.UseShift = useShift;
+			keyBindSave.KeyCode = keyCode;
+			keyBindSave.UseAlt = useAlt;
+			keyBindSave.UseCtrl = useCtrl;
+			keyBindSave.UseShift = useShift;
 		}
 
 		protected KeyBindSave LoadOrCreateKeyBinding(ICoreClientAPI clientApi, string fileName, string modId)
@@ -30,9 +30,9 @@ namespace hudclock.src.busineslogic
 
 		protected void SaveKeyBindingToFile(ICoreClientAPI clientApi, KeyCombination keyCombination, string fileName, string modId)
 		{
-			KeyBindSave keyBindSaveTimedialog = new KeyBindSave();
-			AssignBinding(keyBindSaveTimedialog, keyCombination.KeyCode, keyCombination.Alt, keyCombination.Ctrl, keyCombination.Shift);
-			clientApi.SaveModDataFile(fileName, keyBindSaveTimedialog, modId);
+			KeyBindSave keyBindSave = new KeyBindSave();
+			AssignBinding(keyBindSave, keyCombination.KeyCode, keyCombination.Alt, keyCombination.Ctrl, keyCombination.Shift);
+			clientApi.SaveModDataFile(fileName, keyBindSave, modId);
 		}
 	}
 }

@@ -71,7 +71,7 @@ namespace hudclock.src.busineslogic
         protected override KeyBindSave DefaultKeyBinding()
         {
             KeyBindSave keyBindData = new KeyBindSave();
-            AssignBinding(keyBindData, 91, false, true, false);
+            AssignBinding(keyBindData, (int)GlKeys.I, false, true, false);
             return keyBindData;
         } 
     }       

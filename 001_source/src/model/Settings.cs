@@ -1,4 +1,5 @@
 using SharedLibrary;
+using Vintagestory.API.Client;
 
 namespace hudclock.src.model
 {
@@ -16,7 +17,7 @@ namespace hudclock.src.model
 
 		public bool IsClaimDisplayEnabled { get; set; } = false;
 
-		public KeyBindSave SettingsKeyBinding {get; set;} = new KeyBindSave(97, false, false, true);
+		public KeyBindSave SettingsKeyBinding {get; set;} = new KeyBindSave((int)GlKeys.O, false, false, true);
 
     }
 }

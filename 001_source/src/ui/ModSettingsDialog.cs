@@ -81,8 +81,8 @@ namespace hudclock.src.ui
 
 		private void OnStormDialogStateChanged(string code, bool selected)
 		{
-			StormDialogDisplayState stormdialogstate = (StormDialogDisplayState)Enum.Parse(typeof(StormDialogDisplayState), (code));
-			controller.ModSettings.ShowStormDialogState = (StormDialogDisplayState)stormdialogstate;
+			StormDialogDisplayState stormdialogstate = (StormDialogDisplayState)Enum.Parse(typeof(StormDialogDisplayState), code);
+			controller.ModSettings.ShowStormDialogState = stormdialogstate;
 		}
 
 		private String[] GetStormDialogStates()

@@ -64,7 +64,6 @@ namespace hudclock.src.ui
 
 		public bool ToggleVisible(KeyCombination comb)
 		{
-			HotKey hotKeyByCode = capi.Input.GetHotKeyByCode(this.ToggleKeyCombinationCode);
 			if (this.IsOpened())
 			{
 				this.TryClose();
@@ -155,12 +154,12 @@ namespace hudclock.src.ui
 				{
 					TryOpen();
 				}
-				TimeSpan stormTimeYearSpan = TimeSpan.FromDays(controller.StormData.DaysLeft);
-				float hoursf2 = (float)(stormTimeYearSpan.TotalHours % capi.World.Calendar.HoursPerDay);
-				int hour2 = (int)hoursf2;
-				float fhour2 = hoursf2 - hour2;
-				int min2 = (int)(fhour2 * 60f);
-				string formattedCounter = string.Format("{0}:{1}", hour2.ToString("00"), min2.ToString("00"));
+				TimeSpan timeUntilStorm = TimeSpan.FromDays(controller.StormData.DaysLeft);
+				float hoursLeft = (float)(timeUntilStorm.TotalHours % capi.World.Calendar.HoursPerDay);
+				int hours = (int)hoursLeft;
+				float hourFraction = hoursLeft - hours;
+				int minutes = (int)(hourFraction * 60f);
+				string formattedCounter = string.Format("{0}:{1}", hours.ToString("00"), minutes.ToString("00"));
 				SingleComposer.GetDynamicText("storm_key").SetNewText(Lang.Get(UiResources.CAPTION_STORM_APPROACHING, formattedCounter));
 			} else
 			{

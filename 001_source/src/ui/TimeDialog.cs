@@ -41,9 +41,9 @@ namespace hudlock.src.ui
 			return this;
 		}
 
-		internal TimeDialog WithShowPlayers(bool showOnlinyPlayers)
+		internal TimeDialog WithShowPlayers(bool showOnlinePlayers)
 		{
-			this.ShowOnlinePlayers = showOnlinyPlayers;
+			this.ShowOnlinePlayers = showOnlinePlayers;
 			return this;
 		}
 
@@ -142,7 +142,7 @@ namespace hudlock.src.ui
 
 			if (calendar != null)
 			{
-				season = getSesionAtPlayer(calendar, capi.World.Player);
+				season = getSeasonAtPlayer(calendar, capi.World.Player);
 				localBuilder.Clear();
 				localBuilder.AppendFormat("{0}, {1}", getSeasonString(season), getTemperature(capi.World.Player));
 				dateTimeInformation = calendar.PrettyDate();
@@ -169,10 +169,10 @@ namespace hudlock.src.ui
 
 		private void OnDraw(Cairo.Context ctx, Cairo.ImageSurface surface, ElementBounds currentBounds)
 		{
-			string seasonNAme = season.ToString();
+			string seasonName = season.ToString();
 
 			stringBuilder.Clear();
-			stringBuilder.AppendFormat(UiResources.IMAGE_HUD_SEASON_ICON, seasonNAme);
+			stringBuilder.AppendFormat(UiResources.IMAGE_HUD_SEASON_ICON, seasonName);
 			BitmapRef iconOfCurrentSeason = capi.Assets.Get(stringBuilder.ToString()).ToBitmap(capi);
 
 			Cairo.SurfaceDrawImage.Image(surface, ((BitmapExternal)iconOfCurrentSeason).bmp, (int)currentBounds.drawX, (int)currentBounds.drawY, (int)currentBounds.InnerWidth, (int)currentBounds.InnerHeight);			
@@ -205,7 +205,7 @@ namespace hudlock.src.ui
 			return (timeOfDay.Hours < 10 ? "0" : "") + timeOfDay.Hours + ":" + (timeOfDay.Minutes < 10 ? "0" : "") + timeOfDay.Minutes;
 		}
 
-		private EnumSeason getSesionAtPlayer(IGameCalendar calendar, IClientPlayer player)
+		private EnumSeason getSeasonAtPlayer(IGameCalendar calendar, IClientPlayer player)
 		{
 			if (player == null) return EnumSeason.Winter;
 
@@ -214,9 +214,9 @@ namespace hudlock.src.ui
 			int Z = Convert.ToInt32(player.Entity.Pos.Z);
 			int areaSize = 0;
 			EnumSeason season = EnumSeason.Winter;
-			BlockPos star = new BlockPos(X - areaSize, Y - areaSize, Z - areaSize);
+			BlockPos start = new BlockPos(X - areaSize, Y - areaSize, Z - areaSize);
 			BlockPos end = new BlockPos(X + areaSize, Y + areaSize, Z + areaSize);
-			capi.World.BlockAccessor.SearchBlocks(star, end, (block, pos) =>
+			capi.World.BlockAccessor.SearchBlocks(start, end, (block, pos) =>
 			{
 				if (block != null)
 				{
