@@ -240,15 +240,15 @@ namespace gates.src.block
             }
         }
 
-        protected void PlaceBlockHorizontal(Block block, int addField, int addRrow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
+        protected void PlaceBlockHorizontal(Block block, int addField, int addRow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
         {
-            BlockPos nextBlockPos = BlockPosCalculator.GetLeftToRightPositionHorizontal(addField, addRrow, facing, blockPos);
+            BlockPos nextBlockPos = BlockPosCalculator.GetLeftToRightPositionHorizontal(addField, addRow, facing, blockPos);
             world.BlockAccessor.SetBlock(block.Id, nextBlockPos);
         }
 
-        protected void PlaceBlockVertical(Block block, int addField, int addRrow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
+        protected void PlaceBlockVertical(Block block, int addField, int addRow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
         {
-            BlockPos nextBlockPos = BlockPosCalculator.GetLeftToRightPositionVertical(addField, addRrow, facing, blockPos);
+            BlockPos nextBlockPos = BlockPosCalculator.GetLeftToRightPositionVertical(addField, addRow, facing, blockPos);
             world.BlockAccessor.SetBlock(block.Id, nextBlockPos);
         }
 
@@ -270,7 +270,7 @@ namespace gates.src.block
             foreach (BlockBehavior behavior in BlockBehaviors)
             {
                 EnumHandling handling = EnumHandling.PassThrough;
-                bool preventDefault = behavior.OnBlockInteractStart(world, byPlayer, blockSel, ref handling);
+                behavior.OnBlockInteractStart(world, byPlayer, blockSel, ref handling);
                 if (handling != EnumHandling.PassThrough)
                 {
                     allowBehaviorExecution = false;

@@ -64,8 +64,8 @@ namespace gates.src.block
                 BlockPos cloneblockpos = DefineStartPosition(blockSel.Position, spacerHelpers, ModelBlock());
                 BlockSelection blockselclone = blockSel.Clone();
                 blockselclone.Position = cloneblockpos;
-                Drawbridge be = GetBlock<Drawbridge>(cloneblockpos, world);
-                if (be?.Code.ToString() == ModelBlock().Code.ToString()) be.OnBlockInteractStart(world, byPlayer, blockselclone);
+                Drawbridge model = GetBlock<Drawbridge>(cloneblockpos, world);
+                if (model?.Code.ToString() == ModelBlock().Code.ToString()) model.OnBlockInteractStart(world, byPlayer, blockselclone);
             }
 
             return true;
@@ -78,8 +78,8 @@ namespace gates.src.block
             {
                 List<SpacerHelper> spacerHelpers = GenerateSpacerList(SpacerGeneratorEnum.VARIANT);
                 BlockPos blockpos = DefineStartPosition(blockPos, spacerHelpers, ModelBlock());
-                Drawbridge be = GetBlock<Drawbridge>(blockpos, world);
-                be?.OnBlockRemoved(world, blockpos);
+                Drawbridge model = GetBlock<Drawbridge>(blockpos, world);
+                model?.OnBlockRemoved(world, blockpos);
             }
         }
     }

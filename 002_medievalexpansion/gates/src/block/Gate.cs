@@ -34,8 +34,8 @@ namespace gates.src.block
                 BlockPos cloneblockpos = DefineStartPosition(blockSel.Position, spacerHelpers, ModelBlock());
                 BlockSelection blockselclone = blockSel.Clone();
                 blockselclone.Position = cloneblockpos;
-                Gate be = GetBlock<Gate>(cloneblockpos, world);
-                if (be?.Code.ToString() == ModelBlock().Code.ToString()) be.OnBlockInteractStart(world, byPlayer, blockselclone);
+                Gate model = GetBlock<Gate>(cloneblockpos, world);
+                if (model?.Code.ToString() == ModelBlock().Code.ToString()) model.OnBlockInteractStart(world, byPlayer, blockselclone);
             }
 
             return true;
@@ -73,8 +73,8 @@ namespace gates.src.block
             {
                 List<SpacerHelper> spacerHelpers = GenerateSpacerList(SpacerGeneratorEnum.VARIANT);
                 BlockPos blockpos = DefineStartPosition(blockPos, spacerHelpers, ModelBlock());
-                Gate be = GetBlock<Gate>(blockpos, world);
-                be?.OnBlockRemoved(world, blockpos);
+                Gate model = GetBlock<Gate>(blockpos, world);
+                model?.OnBlockRemoved(world, blockpos);
             }
         }
     }

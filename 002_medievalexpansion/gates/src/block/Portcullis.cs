@@ -34,8 +34,8 @@ namespace gates.src.block
                 BlockPos cloneblockpos = DefineStartPosition(blockSel.Position, spacerHelpers, ModelBlock());
                 BlockSelection blockselclone = blockSel.Clone();
                 blockselclone.Position = cloneblockpos;
-                Portcullis be = GetBlock<Portcullis>(cloneblockpos, world);
-                if (be?.Code.ToString() == ModelBlock().Code.ToString()) be.OnBlockInteractStart(world, byPlayer, blockselclone);
+                Portcullis model = GetBlock<Portcullis>(cloneblockpos, world);
+                if (model?.Code.ToString() == ModelBlock().Code.ToString()) model.OnBlockInteractStart(world, byPlayer, blockselclone);
             }
 
             return true;
@@ -73,8 +73,8 @@ namespace gates.src.block
             {
                 List<SpacerHelper> spacerHelpers = GenerateSpacerList(SpacerGeneratorEnum.VARIANT);
                 BlockPos blockpos = DefineStartPosition(blockPos, spacerHelpers, ModelBlock());
-                Portcullis be = GetBlock<Portcullis>(blockpos, world);
-                be?.OnBlockRemoved(world, blockpos);
+                Portcullis model = GetBlock<Portcullis>(blockpos, world);
+                model?.OnBlockRemoved(world, blockpos);
             }
         }
     }

@@ -130,13 +130,13 @@ namespace gates.src.blockentity
                 if (IsInState(block, state))
                 {
                     timeToWaitInMillis = 1500;
-                    BlockSelection tmp = new BlockSelection();
-                    tmp.Position = pos;
+                    BlockSelection blockSelection = new BlockSelection();
+                    blockSelection.Position = pos;
                     if (Api.Side == EnumAppSide.Server)
                     {
                         Api.World.PlaySoundAt(new AssetLocation("game:sounds/block/door"), pos.X, pos.Y, pos.Z);
                     }
-                    block.OnBlockInteractStart(Api.World, byPlayer, tmp);
+                    block.OnBlockInteractStart(Api.World, byPlayer, blockSelection);
                 }
             } else if (block is Portcullis || block is Gate)
             {
@@ -149,10 +149,10 @@ namespace gates.src.blockentity
                 {
                     timeToWaitInMillis = 7000;
 
-                    BlockSelection tmp = new BlockSelection();
-                    tmp.Position = pos;
+                    BlockSelection blockSelection = new BlockSelection();
+                    blockSelection.Position = pos;
 
-                    block.OnBlockInteractStart(Api.World, null, tmp);
+                    block.OnBlockInteractStart(Api.World, null, blockSelection);
                 }
             } 
         }

@@ -30,7 +30,7 @@ namespace gates.src.blockentity
             if (Api.Side == EnumAppSide.Server)
             {
                 int sizeIncr = IsClosed() ? GetAnimationLengthForOpening() : GetAnimationLengthForClosing();
-                milliSecondsForAnimationDelay = (int)System.Math.Round((double)((sizeIncr * 31) / speed));
+                milliSecondsForAnimationDelay = (int)System.Math.Round((sizeIncr * 31) / speed);
                 lastInteractionInMillis = Api.World.ElapsedMilliseconds;
                 IsChanging = true;
                 if (IsClosed())
