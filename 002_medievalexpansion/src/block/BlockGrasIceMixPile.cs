@@ -20,7 +20,7 @@ namespace medievalexpansion.src.block
             this.CollisionBoxesByFillLevel = new Cuboidf[9][];
             for (int i = 0; i <= 8; i++)
             {
-                CollisionBoxesByFillLevel[i] = new Cuboidf[] { new Cuboidf(0, 0, 0, 1, i * (float)0.125, 1) };
+                CollisionBoxesByFillLevel[i] = new Cuboidf[] { new Cuboidf(0, 0, 0, 1, i * 0.125f, 1) };
             }
         }
 

@@ -51,7 +51,7 @@ namespace medievalexpansion.src.blockentity
         public override void Initialize(ICoreAPI api)
         {
             base.Initialize(api);
-            capi = api is ICoreClientAPI ? (ICoreClientAPI)api : null;
+            capi = api as ICoreClientAPI;
 
             roomRegistry = api.ModLoader.GetModSystem<RoomRegistry>();
             if (Api.Side == EnumAppSide.Server)
@@ -72,10 +72,10 @@ namespace medievalexpansion.src.blockentity
 
         private void onRoomTrackerServer(float t1)
         {
-            Room ornull = roomRegistry.GetRoomForPosition(Pos);
-            if (ornull != null && (ornull.ExitCount == 0 || ornull.SkylightCount < ornull.NonSkylightCount))
+            Room currentRoom = roomRegistry.GetRoomForPosition(Pos);
+            if (currentRoom != null && (currentRoom.ExitCount == 0 || currentRoom.SkylightCount < currentRoom.NonSkylightCount))
             {
-                room = ornull;
+                room = currentRoom;
             }
             else room = null;
 
@@ -167,9 +167,9 @@ namespace medievalexpansion.src.blockentity
 
         public override bool OnPlayerInteract(IPlayer byPlayer)
         {
-            bool py = base.OnPlayerInteract(byPlayer);
+            bool handled = base.OnPlayerInteract(byPlayer);
             TriggerPileChanged();
-            return py;
+            return handled;
         }
 
         private void activateNextFirstNeighbour()

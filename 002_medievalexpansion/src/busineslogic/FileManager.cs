@@ -22,12 +22,12 @@ namespace medievalexpansion.src.busineslogic
 
         public static FileManager Instance(ICoreServerAPI serverAPI)
         {
-            FileManager c = instance.Value;
-            if(c.serverAPI == null)
+            FileManager fileManager = instance.Value;
+            if(fileManager.serverAPI == null)
             {
-                c.serverAPI = serverAPI;
+                fileManager.serverAPI = serverAPI;
             }
-            return c;
+            return fileManager;
         }
 
         public static void Dispose()
@@ -42,8 +42,8 @@ namespace medievalexpansion.src.busineslogic
             WaterwheelType[] types = (WaterwheelType[])Enum.GetValues(typeof(WaterwheelType));
             foreach (var type in types)
             {
-                string filenName = String.Format(WATERWHEEL_TYPE_CONFIG_FILE_NAME, type.ToString().ToLower());
-                WaterwheelPowerData data = serverAPI.LoadOrCreateModDataFile<WaterwheelPowerData>(filenName, MedievalExpansionMod.MOD_ID);
+                string fileName = String.Format(WATERWHEEL_TYPE_CONFIG_FILE_NAME, type.ToString().ToLower());
+                WaterwheelPowerData data = serverAPI.LoadOrCreateModDataFile<WaterwheelPowerData>(fileName, MedievalExpansionMod.MOD_ID);
                 if (data.MaxStrength == -1) // create default files
                 {
                     if (type == WaterwheelType.OVERSHOT)
@@ -66,34 +66,34 @@ namespace medievalexpansion.src.busineslogic
                         data.MaxStrength = 0;
                         data.TorqueBonus = 0;
                     }
-                    serverAPI.SaveModDataFile<WaterwheelPowerData>(filenName, data, MedievalExpansionMod.MOD_ID);
+                    serverAPI.SaveModDataFile<WaterwheelPowerData>(fileName, data, MedievalExpansionMod.MOD_ID);
                 }
             }
         }
 
         internal void CreateDefaultGeneralConfig()
         {
-            bool config_changed = false;
+            bool configChanged = false;
             GeneralConfigData general = LoadGeneralConfig();
             if(general.WaterWheelDamageMultiplier < 0)
             {
                 serverAPI.Logger.Warning("Medieval expansion mod detected invalid value for WaterWheelDamageModifier, auto restore valid value");
                 general.WaterWheelDamageMultiplier = 1.0f;
-                config_changed = true;
+                configChanged = true;
             }
             if (general.RoomRefrigeMultiplier < 0)
             {
                 serverAPI.Logger.Warning("Medieval expansion mod detected invalid value for RoomRedrigeBonus, auto restore valid value");
                 general.RoomRefrigeMultiplier = 0.5f;
-                config_changed = true;
+                configChanged = true;
             }
             if (general.PileCoolingHoursPerLayer < 0)
             {
                 serverAPI.Logger.Warning("Medieval expansion mod detected invalid value for PileCoolingHoursPerLayer, auto restore valid value");
                 general.PileCoolingHoursPerLayer = 8;
-                config_changed = true;
+                configChanged = true;
             }
-            if(config_changed)
+            if(configChanged)
             {
                 serverAPI.SaveModDataFile<GeneralConfigData>(GENERAL_CONFIG, general, MedievalExpansionMod.MOD_ID);
             }

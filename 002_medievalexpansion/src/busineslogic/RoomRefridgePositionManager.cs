@@ -14,12 +14,12 @@ namespace medievalexpansion.src.busineslogic
 
         public static RoomRefridgePositionManager Instance()
         {
-            RoomRefridgePositionManager c = instance.Value;
-            if(c.roomRefridgerPosition == null)
+            RoomRefridgePositionManager manager = instance.Value;
+            if(manager.roomRefridgerPosition == null)
             {
-                c.roomRefridgerPosition = new List<BlockPos>();
+                manager.roomRefridgerPosition = new List<BlockPos>();
             }
-            return c;
+            return manager;
         }
 
         public static void Dispose()

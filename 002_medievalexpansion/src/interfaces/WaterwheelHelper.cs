@@ -22,14 +22,14 @@ namespace medievalexpansion.src.interfaces
 
         public static WaterwheelHelper Instance(ICoreServerAPI api)
         {
-            WaterwheelHelper c = instance.Value;
-            if (c.serverAPI == null)
+            WaterwheelHelper helper = instance.Value;
+            if (helper.serverAPI == null)
             {
-                c.serverAPI = api;
-                c.powerDataDict = FileManager.Instance(api).LoadWaterwheelsPowerData();
-                c.waterwheelDamageModifier = FileManager.Instance(api).LoadGeneralConfig().WaterWheelDamageMultiplier;
+                helper.serverAPI = api;
+                helper.powerDataDict = FileManager.Instance(api).LoadWaterwheelsPowerData();
+                helper.waterwheelDamageModifier = FileManager.Instance(api).LoadGeneralConfig().WaterWheelDamageMultiplier;
             }
-            return c;
+            return helper;
 
         }
 
@@ -82,12 +82,12 @@ namespace medievalexpansion.src.interfaces
             BlockPos upperMiddlePenstockPosition = BlockPosCalculator.GetLeftToRightPositionVertical(0, 2, facing, spinPosition);
             BlockPos upperLeftPenstockPosition = BlockPosCalculator.GetLeftToRightPositionVertical(-2, 2, facing, spinPosition);
 
-            Block uppermiddlPenstock = serverAPI.World.BlockAccessor.GetBlock(upperMiddlePenstockPosition);
-            Block upperleftPenstock = serverAPI.World.BlockAccessor.GetBlock(upperLeftPenstockPosition);
+            Block upperMiddlePenstock = serverAPI.World.BlockAccessor.GetBlock(upperMiddlePenstockPosition);
+            Block upperLeftPenstock = serverAPI.World.BlockAccessor.GetBlock(upperLeftPenstockPosition);
 
             // check for overshoot wheel
-            if ((uppermiddlPenstock.Code.Path.StartsWith("waterwheelpenstock-") && uppermiddlPenstock.Code.Path.EndsWith(facing.GetCW().Code)) ||
-                (upperleftPenstock.Code.Path.StartsWith("waterwheelpenstock-") && upperleftPenstock.Code.Path.EndsWith(facing.GetCCW().Code)))
+            if ((upperMiddlePenstock.Code.Path.StartsWith("waterwheelpenstock-") && upperMiddlePenstock.Code.Path.EndsWith(facing.GetCW().Code)) ||
+                (upperLeftPenstock.Code.Path.StartsWith("waterwheelpenstock-") && upperLeftPenstock.Code.Path.EndsWith(facing.GetCCW().Code)))
                 return WaterwheelType.OVERSHOT;
 
             return WaterwheelType.UNDERSHOT; // default

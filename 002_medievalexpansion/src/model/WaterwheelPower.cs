@@ -12,8 +12,8 @@ namespace medievalexpansion.src.model
 
         public void UpdateTorqueFactor(float bonusTorqueEfficency = 0.0f)
         {
-            float torcch = (float)effectiveBlocks / (4.0f - bonusTorqueEfficency);
-            this.TorqueFactor = torcch <= 0.5f ? 0.5f : torcch;
+            float torqueFactor = effectiveBlocks / (4.0f - bonusTorqueEfficency);
+            this.TorqueFactor = torqueFactor <= 0.5f ? 0.5f : torqueFactor;
         }
     }
 }

@@ -113,27 +113,27 @@ namespace medievalexpansion.src.util
             api.World.Logger.Notification("## Reparing block: " + repairData.OldBlock.Code.ToString());
             // create new block
             string[] parts = repairData.OldBlock.Code.Path.Split('-');
-            AbstractMultiBlock results = EmitNewBlock(repairData.OldBlock);
+            AbstractMultiBlock newBlock = EmitNewBlock(repairData.OldBlock);
             BlockFacing facing = BlockFacing.FromCode(parts.Count() == 5 ? parts[4] : parts[3]);
 
             // clear old spacers
-            List<OrientationEnum> supportedOrientations = results.GetSupportedOrientations();
+            List<OrientationEnum> supportedOrientations = newBlock.GetSupportedOrientations();
 
             BlockPos clearTo = null;
             if (supportedOrientations.Contains(OrientationEnum.VERTICAL) && supportedOrientations.Contains(OrientationEnum.HORIZONTAL))
             {
-                api.World.Logger.Notification("going to Both field {0} rows {1} facing {2} ", results.LastFieldIndex(), results.LastrowIndex(), facing.ToString());
-                clearTo = BlockPosCalculator.GetLeftToRightPositionVerticalAndHorizontal(results.LastFieldIndex(), results.LastrowIndex(), results.LastrowIndex(), facing, repairData.Pos);
+                api.World.Logger.Notification("going to Both field {0} rows {1} facing {2} ", newBlock.LastFieldIndex(), newBlock.LastrowIndex(), facing.ToString());
+                clearTo = BlockPosCalculator.GetLeftToRightPositionVerticalAndHorizontal(newBlock.LastFieldIndex(), newBlock.LastrowIndex(), newBlock.LastrowIndex(), facing, repairData.Pos);
             }
             else if (supportedOrientations.Contains(OrientationEnum.VERTICAL))
             {
-                api.World.Logger.Notification("going to Vertical field {0} rows {1} facing {2} ", results.LastFieldIndex(), results.LastrowIndex(), facing.ToString());
-                clearTo = BlockPosCalculator.GetLeftToRightPositionVertical(results.LastFieldIndex(), results.LastrowIndex(), facing, repairData.Pos);
+                api.World.Logger.Notification("going to Vertical field {0} rows {1} facing {2} ", newBlock.LastFieldIndex(), newBlock.LastrowIndex(), facing.ToString());
+                clearTo = BlockPosCalculator.GetLeftToRightPositionVertical(newBlock.LastFieldIndex(), newBlock.LastrowIndex(), facing, repairData.Pos);
             }
             else if (supportedOrientations.Contains(OrientationEnum.HORIZONTAL))
             {
-                api.World.Logger.Notification("going horizontal to field {0} rows {1} facing {2}", results.LastFieldIndex(), results.LastrowIndex(), facing.ToString());
-                clearTo = BlockPosCalculator.GetLeftToRightPositionHorizontal(results.LastFieldIndex(), results.LastrowIndex(), facing, repairData.Pos);
+                api.World.Logger.Notification("going horizontal to field {0} rows {1} facing {2}", newBlock.LastFieldIndex(), newBlock.LastrowIndex(), facing.ToString());
+                clearTo = BlockPosCalculator.GetLeftToRightPositionHorizontal(newBlock.LastFieldIndex(), newBlock.LastrowIndex(), facing, repairData.Pos);
             }
 
             // remove old spacer blocks
@@ -153,9 +153,9 @@ namespace medievalexpansion.src.util
                 }, false);
             }
 
-            api.World.Logger.Notification("## Determined new block: " + results.Code.ToString());
+            api.World.Logger.Notification("## Determined new block: " + newBlock.Code.ToString());
             // set new block
-            api.World.BlockAccessor.SetBlock(results.BlockId, repairData.Pos);
+            api.World.BlockAccessor.SetBlock(newBlock.BlockId, repairData.Pos);
         }
 
         private AbstractMultiBlock EmitNewBlock(Block oldBlock)

@@ -38,8 +38,8 @@ namespace medievalexpansion.src.block.mechanical {
               MouseButton = EnumMouseButton.Right,
               Itemstacks = stacks.ToArray(),
               GetMatchingStacks = (WorldInteraction wi, BlockSelection bs, EntitySelection es) => {
-                BEBehaviorWaterWheel bEBehaviorWaterWheel = api.World.BlockAccessor.GetBlockEntity(bs.Position)?.GetBehavior<BEBehaviorWaterWheel>();
-                if (bEBehaviorWaterWheel != null && bEBehaviorWaterWheel.IsComplete) {
+                BEBehaviorWaterWheel wheelBehavior = api.World.BlockAccessor.GetBlockEntity(bs.Position)?.GetBehavior<BEBehaviorWaterWheel>();
+                if (wheelBehavior != null && wheelBehavior.IsComplete) {
                   return wi.Itemstacks;
                 }
                 return null;
@@ -62,8 +62,7 @@ namespace medievalexpansion.src.block.mechanical {
       if (!CanPlaceBlock(world, byPlayer, blockSel, ref failureCode)) {
         return false;
       }
-      BlockFacing[] horizontals = BlockFacing.HORIZONTALS;
-      foreach (BlockFacing blockFacing in horizontals) {
+      foreach (BlockFacing blockFacing in BlockFacing.HORIZONTALS) {
         BlockPos pos = blockSel.Position.AddCopy(blockFacing);
         IMechanicalPowerBlock mechanicalPowerBlock = world.BlockAccessor.GetBlock(pos) as IMechanicalPowerBlock;
         if (mechanicalPowerBlock != null && mechanicalPowerBlock.HasMechPowerConnectorAt(world, pos, blockFacing.Opposite)) {
@@ -140,23 +139,23 @@ namespace medievalexpansion.src.block.mechanical {
       try {
 
         particles.Clear();
-        BEBehaviorWaterWheel bEBehaviorWaterWheel = this.api.World.BlockAccessor.GetBlockEntity(pos).GetBehavior<BEBehaviorWaterWheel>();
-        if (bEBehaviorWaterWheel != null && bEBehaviorWaterWheel.power != null && bEBehaviorWaterWheel.hasSpin && bEBehaviorWaterWheel.power.PowerSetting > 5f) {
+        BEBehaviorWaterWheel wheelBehavior = this.api.World.BlockAccessor.GetBlockEntity(pos).GetBehavior<BEBehaviorWaterWheel>();
+        if (wheelBehavior != null && wheelBehavior.power != null && wheelBehavior.hasSpin && wheelBehavior.power.PowerSetting > 5f) {
 
-          float angleRadDiff = bEBehaviorWaterWheel.AngleRad - bEBehaviorWaterWheel.lastAngleRad;
+          float angleRadDiff = wheelBehavior.AngleRad - wheelBehavior.lastAngleRad;
 
-          if (bEBehaviorWaterWheel.power.type == WaterwheelType.UNDERSHOT) {
-            particles.Add(CreateUpSpinWater(bEBehaviorWaterWheel.power, angleRadDiff, bEBehaviorWaterWheel.undershotSplashParticlePos));
+          if (wheelBehavior.power.type == WaterwheelType.UNDERSHOT) {
+            particles.Add(CreateUpSpinWater(wheelBehavior.power, angleRadDiff, wheelBehavior.undershotSplashParticlePos));
           }
 
-          if (bEBehaviorWaterWheel.power.type == WaterwheelType.BREASTSHOT) {
-            particles.Add(CreateUpSpinWater(bEBehaviorWaterWheel.power, angleRadDiff, bEBehaviorWaterWheel.undershotSplashParticlePos));
-            particles.Add(CreateBreastDownSpinWater(bEBehaviorWaterWheel.power, angleRadDiff, bEBehaviorWaterWheel.breastshotDownParticlePos));
+          if (wheelBehavior.power.type == WaterwheelType.BREASTSHOT) {
+            particles.Add(CreateUpSpinWater(wheelBehavior.power, angleRadDiff, wheelBehavior.undershotSplashParticlePos));
+            particles.Add(CreateBreastDownSpinWater(wheelBehavior.power, angleRadDiff, wheelBehavior.breastshotDownParticlePos));
           }
 
-          if (bEBehaviorWaterWheel.power.type == WaterwheelType.OVERSHOT) {
-            particles.Add(CreateSplashWater(bEBehaviorWaterWheel.overshotSplashpParticlePos));
-            particles.Add(CreateOverShotSpinWater(bEBehaviorWaterWheel.overshotDropParticlePos));
+          if (wheelBehavior.power.type == WaterwheelType.OVERSHOT) {
+            particles.Add(CreateSplashWater(wheelBehavior.overshotSplashpParticlePos));
+            particles.Add(CreateOverShotSpinWater(wheelBehavior.overshotDropParticlePos));
           }
 
 
@@ -166,7 +165,7 @@ namespace medievalexpansion.src.block.mechanical {
             manager.Spawn(particle);
           }
 
-          bEBehaviorWaterWheel.lastAngleRad = bEBehaviorWaterWheel.AngleRad;
+          wheelBehavior.lastAngleRad = wheelBehavior.AngleRad;
         }
       } catch (System.NullReferenceException ex) {
         api.World.Logger.Debug("Seems there was a null reference for particles: ");

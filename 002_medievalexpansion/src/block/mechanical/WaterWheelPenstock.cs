@@ -23,13 +23,13 @@ namespace medievalexpansion.src.block.mechanical {
         BlockPos belowPos = blockSel.Position.AddCopy(forward);
         Block belowBlock = world.BlockAccessor.GetBlock(belowPos);
         if ( typeof(WaterWheelPenstock).IsInstanceOfType(belowBlock)) {
-          WaterWheelPenstock wheel = belowBlock as WaterWheelPenstock;
-          BlockPos top = belowPos.AddCopy(wheel.orientation.Opposite);
+          WaterWheelPenstock penstock = belowBlock as WaterWheelPenstock;
+          BlockPos top = belowPos.AddCopy(penstock.orientation.Opposite);
           BlockSelection bsel = blockSel.Clone();
           bsel.Position = top;
-          bsel.Face = wheel.orientation;
+          bsel.Face = penstock.orientation;
           if (!CanPlaceBlock(world, byPlayer, bsel, ref failureCode)) return false;
-          AssetLocation waterwheel = new AssetLocation(MedievalExpansionMod.ASSET_DOMAIN + FirstCodePart() + "-" + Variant["model"] + "-" + wheel.orientation.Code);
+          AssetLocation waterwheel = new AssetLocation(MedievalExpansionMod.ASSET_DOMAIN + FirstCodePart() + "-" + Variant["model"] + "-" + penstock.orientation.Code);
           return world.GetBlock(waterwheel).DoPlaceBlock(world, byPlayer, bsel, itemstack);
         }
       }

@@ -78,7 +78,7 @@ namespace medievalexpansion.src.blockentity.mechanical
 
             if (api.Side == EnumAppSide.Server)
             {   
-                configuredDamageModifier = configuredDamageModifier = WaterwheelHelper.Instance((ICoreServerAPI)api).WaterwheelDamageModifier;
+                configuredDamageModifier = WaterwheelHelper.Instance((ICoreServerAPI)api).WaterwheelDamageModifier;
             }
 
             Blockentity.RegisterGameTickListener(OnServerTickAngleSync, 500); // every 0.5 sec
@@ -303,7 +303,7 @@ namespace medievalexpansion.src.blockentity.mechanical
         {
             if (defaultDurability == 1) return 100;
             else if (durability == 1) return 0;
-            else return (float)durability / (float)defaultDurability * 100;
+            else return durability / defaultDurability * 100;
         }
 
         internal void DropSpin(IWorldAccessor world, BlockPos pos, IPlayer byPlayer)

@@ -14,8 +14,8 @@ namespace medievalexpansion.src.blockentity.mechanical
     public class BEBehaviorWaterWheelPenstock : BlockEntityBehavior
     {
 
-        private BEWaterWheelPenstock bewwp;
-        private bool beforeState = false;
+        private BEWaterWheelPenstock penstockEntity;
+        private bool wateredChanged = false;
         private long gametickId = 0L;
         private int spreadDelay = 250;
 
@@ -97,17 +97,17 @@ namespace medievalexpansion.src.blockentity.mechanical
             var component = Api.World.BlockAccessor.GetBlockEntity(testPos) as BEWaterWheelPenstock;
             if (component != null)
             {
-                beforeState = GetBlockEntityPenstock().Watered != component.Watered;
+                wateredChanged = GetBlockEntityPenstock().Watered != component.Watered;
                 GetBlockEntityPenstock().Watered = component.Watered;
             }
             else
             {
-                beforeState = GetBlockEntityPenstock().Watered;
+                wateredChanged = GetBlockEntityPenstock().Watered;
                 GetBlockEntityPenstock().Watered = false;
             }
-            if (beforeState)
+            if (wateredChanged)
             {
-                beforeState = false;
+                wateredChanged = false;
                 GetBlockEntityPenstock().MarkDirty();
             }
         }
@@ -126,18 +126,18 @@ namespace medievalexpansion.src.blockentity.mechanical
             {
                 GetBlockEntityPenstock().Watered = false;
             }
-            beforeState = wasWatered != GetBlockEntityPenstock().Watered;
-            if (beforeState)
+            wateredChanged = wasWatered != GetBlockEntityPenstock().Watered;
+            if (wateredChanged)
             {
-                beforeState = false;
+                wateredChanged = false;
                 GetBlockEntityPenstock().MarkDirty();
             }
         }
 
         private BEWaterWheelPenstock GetBlockEntityPenstock()
         {
-            if (bewwp == null) bewwp = Blockentity as BEWaterWheelPenstock;
-            return bewwp;
+            if (penstockEntity == null) penstockEntity = Blockentity as BEWaterWheelPenstock;
+            return penstockEntity;
         }
 
         public override void OnBlockBroken(IPlayer byPlayer = null)

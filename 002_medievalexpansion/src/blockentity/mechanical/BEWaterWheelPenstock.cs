@@ -126,8 +126,7 @@ namespace medievalexpansion.src.blockentity.mechanical
 
         public ItemStack[] getDrops(IWorldAccessor world, ItemStack penstock)
         {
-            int extraItems = 0;
-            ItemStack[] allDrops = new ItemStack[extraItems + (this.hasHatch? 2 : 1)];
+            ItemStack[] allDrops = new ItemStack[this.hasHatch? 2 : 1];
 
             allDrops[0] = penstock;
 
@@ -205,34 +204,34 @@ namespace medievalexpansion.src.blockentity.mechanical
 
             if (this.IsDoorModel && this.hasHatch)
             {
-                Shape blockShape2 = Api.Assets.TryGet(MedievalExpansionMod.ASSET_DOMAIN + "shapes/block/wood/waterwheel-penstock-hatch.json").ToObject<Shape>();
+                Shape hatchShape = Api.Assets.TryGet(MedievalExpansionMod.ASSET_DOMAIN + "shapes/block/wood/waterwheel-penstock-hatch.json").ToObject<Shape>();
                 MeshData hatchMesh;
-                api.Tesselator.TesselateShape(Block, blockShape2, out hatchMesh, null);
+                api.Tesselator.TesselateShape(Block, hatchShape, out hatchMesh, null);
                 if (this.IsOpen)
                 {
-                    hatchMesh.Translate(new Vec3f(0, (float)0.5625, 0));
+                    hatchMesh.Translate(new Vec3f(0, 0.5625f, 0));
                 } else
                 {
-                    hatchMesh.Translate(new Vec3f(0, (float)0, 0));
+                    hatchMesh.Translate(new Vec3f(0, 0f, 0));
                 }
                 mesh.AddMeshData(hatchMesh);
             }
 
             if (this.Watered)
             {
-                Shape blockShape1 = Api.Assets.TryGet(MedievalExpansionMod.ASSET_DOMAIN + "shapes/block/wood/penstockwater.json").ToObject<Shape>();
+                Shape waterShape = Api.Assets.TryGet(MedievalExpansionMod.ASSET_DOMAIN + "shapes/block/wood/penstockwater.json").ToObject<Shape>();
                 WaterTightContainableProps containableProps = BlockLiquidContainerBase.GetContainableProps(this.stack);
                 ITexPositionSource source = new ContainerTextureSource(api, this.stack, containableProps.Texture);
                 MeshData watermesh;
-                api.Tesselator.TesselateShape("barrel", blockShape1, out watermesh, source, new Vec3f(0, 0, 0), 0, 0, 0);
+                api.Tesselator.TesselateShape("barrel", waterShape, out watermesh, source, new Vec3f(0, 0, 0), 0, 0, 0);
 
                 
                 int color = api.World.ApplyColorMapOnRgba(containableProps.ClimateColorMap, null, -1, 196, 128, false);
                
-                byte[] array = ColorUtil.ToBGRABytes(color);
+                byte[] colorBytes = ColorUtil.ToBGRABytes(color);
                 for (int j = 0; j < watermesh.Rgba.Length; j++)
                 {
-                    watermesh.Rgba[j] = (byte)((int)watermesh.Rgba[j] * (int)array[j % 4] / 255);
+                    watermesh.Rgba[j] = (byte)(watermesh.Rgba[j] * colorBytes[j % 4] / 255);
                 }
 
                 mesh.AddMeshData(watermesh);
