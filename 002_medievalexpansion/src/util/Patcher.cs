@@ -122,53 +122,53 @@ namespace medievalexpansion.src.util
         }
         private List<string> GetWood()
         {
-            List<string> woodDic = new List<string>();
+            List<string> woods = new List<string>();
 
-            woodDic.Add("oak");
-            woodDic.Add("acacia");
-            woodDic.Add("aged");
-            woodDic.Add("birch");
-            woodDic.Add("kapok");
-            woodDic.Add("maple");
-            woodDic.Add("pine");
+            woods.Add("oak");
+            woods.Add("acacia");
+            woods.Add("aged");
+            woods.Add("birch");
+            woods.Add("kapok");
+            woods.Add("maple");
+            woods.Add("pine");
 
-            return woodDic;
+            return woods;
         }
 
         private List<string> GetState()
         {
-            List<string> stateDic = new List<string>();
+            List<string> states = new List<string>();
 
-            stateDic.Add("opened");
-            stateDic.Add("closed");
+            states.Add("opened");
+            states.Add("closed");
 
-            return stateDic;
+            return states;
         }
         private List<string> GetBridgeBlocks()
         {
-            List<string> stateDic = new List<string>();
+            List<string> blocks = new List<string>();
 
-            stateDic.Add("model");
-            stateDic.Add("hspacer");
-            stateDic.Add("vspacer");
-            return stateDic;
+            blocks.Add("model");
+            blocks.Add("hspacer");
+            blocks.Add("vspacer");
+            return blocks;
         }
 
         private List<string> GetPortcullisBlocks()
         {
-            List<string> blockDic = new List<string>();
+            List<string> blocks = new List<string>();
 
-            blockDic.Add("model");
-            blockDic.Add("spacer");
-            return blockDic;
+            blocks.Add("model");
+            blocks.Add("spacer");
+            return blocks;
         }
 
         private Dictionary<string, string> GetOld2NewPortcullisState()
         {
-            Dictionary<string, string> state_states = new Dictionary<string, string>();
-            state_states.Add("open", "opened");
-            state_states.Add("closed", "closed");
-            return state_states;
+            Dictionary<string, string> states = new Dictionary<string, string>();
+            states.Add("open", "opened");
+            states.Add("closed", "closed");
+            return states;
         }
 
         private Dictionary<string, int> GetPortcullisAndSpacerCount()
@@ -201,13 +201,13 @@ namespace medievalexpansion.src.util
         }
         private List<string> GetHorizontalOrientations()
         {
-            List<string> orientationDic = new List<string>();
+            List<string> orientations = new List<string>();
 
-            orientationDic.Add("south");
-            orientationDic.Add("east");
-            orientationDic.Add("north");
-            orientationDic.Add("west");
-            return orientationDic;
+            orientations.Add("south");
+            orientations.Add("east");
+            orientations.Add("north");
+            orientations.Add("west");
+            return orientations;
         }
     }
 }
